@@ -322,7 +322,7 @@ namespace Melratra
 
             if (observer == null)
             {
-                bufferedFSI
+                observer = bufferedFSI
                 .Subscribe(async x =>
                 {
                     await outputFiles(x);
@@ -336,7 +336,8 @@ namespace Melratra
         #region Buffer2
         void OnFinallyPass1()
         {
-            bufferedFSI2.Subscribe(async x =>
+            if (observer == null) return; //the listing was stopped
+            observer = bufferedFSI2.Subscribe(async x =>
             {
                 await outputFiles(x);
             });

@@ -151,6 +151,7 @@ namespace Melratra
                 catch { }
             }
 
+            Stop();
             lock (FLock)
             {
                 _fileCollection.ClearWithoutNotification();
@@ -596,8 +597,9 @@ namespace Melratra
         {
             if(observer != null)
             {
-                observer.Dispose();
+                var o = observer;
                 observer = null;
+                o.Dispose();
             }
             
         }
@@ -623,6 +625,7 @@ namespace Melratra
 
             if (ItemsTotal == 0)
             {
+                _fileCollection.Refresh();
                 WatermarkTXT.Text = (string)Application.Current.FindResource("Watermark_NoFiles");
             }
 

@@ -13,13 +13,13 @@ namespace Melratra
         bool isRestarted;
 
         public static readonly DependencyProperty LongFolderNameProperty = DependencyProperty.Register(
-            nameof(LongFolderName), typeof(string), typeof(TextControl),
+            nameof(LongFolderName), typeof(string), typeof(FileNameControl2),
             new UIPropertyMetadata(string.Empty, OnFolderPathChanged));
 
         public bool isToDo;
 
         public static readonly DependencyProperty LongFileNameProperty = DependencyProperty.Register(
-            nameof(LongFileName), typeof(string), typeof(TextControl),
+            nameof(LongFileName), typeof(string), typeof(FileNameControl2),
             new UIPropertyMetadata(string.Empty, OnPathChanged));
 
         public FileNameControl2()

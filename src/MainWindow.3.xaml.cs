@@ -774,7 +774,7 @@ namespace Melratra
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async void TabButtonSearch_Click(object sender, RoutedEventArgs e)
         {
-            SearchControl.Search("current", SearchFileNameTxt.Text);
+            SearchControl.SearchCurrent(SearchFileNameTxt.Text);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -99,13 +99,12 @@ namespace Melratra
 
         async void ActionClipboardFilesCopyClick(object sender, ExecutedRoutedEventArgs e)
         {
-            // The bool selects copy (true) versus cut (false) for the clipboard entry.
-            ClipboardFilesAdd(SelectionToStringCollection(LastUsedFFControlLB), true);
+            ClipboardFilesAdd(SelectionToStringCollection(LastUsedFFControlLB), false);
         }
 
         async void ActionClipboardFilesCutClick(object sender, ExecutedRoutedEventArgs e)
         {
-            ClipboardFilesAdd(SelectionToStringCollection(LastUsedFFControlLB), false);
+            ClipboardFilesAdd(SelectionToStringCollection(LastUsedFFControlLB), true);
         }
 
         async void ActionCopyFilesClick(object sender, ExecutedRoutedEventArgs e)

@@ -377,7 +377,7 @@ namespace Melratra
         #endregion
 
 
-        List<String> _expandersStates = null;
+        List<String> _expandersStates = new List<string>();
 
         public List<string> ExpandersStates
         {
@@ -406,8 +406,7 @@ namespace Melratra
 
             if (doExpand)
             {
-                // The list holds the names of expanded groups without duplicates. It must be
-                // assigned from outside before any expander toggles, since it starts as null.
+                // The list holds the names of expanded groups without duplicates.
                 if (!ExpandersStates.Contains(GroupName))
                 {
                     ExpandersStates.Add(GroupName);

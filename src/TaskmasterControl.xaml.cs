@@ -16,11 +16,8 @@ namespace Melratra
 {
     public partial class TaskmasterControl : UserControl
     {
-        /// <summary>
-        /// The owner type registered here is FileExplorerControl, not this class.
-        /// </summary>
         public static readonly DependencyProperty mPathProperty =
-                        DependencyProperty.Register("mPath", typeof(Tuple<string, string>), typeof(FileExplorerControl),
+                        DependencyProperty.Register("mPath", typeof(Tuple<string, string>), typeof(TaskmasterControl),
                         new PropertyMetadata(OnPathChanged));
 
         private static void OnPathChanged(DependencyObject o, DependencyPropertyChangedEventArgs args)

@@ -18,12 +18,12 @@ namespace Melratra
             ColumnsUserControl fsItems = new ColumnsUserControl();
             GridHolder.Children.Add(fsItems);
 
-            // Two-way binding to the owner's mPathBinder: navigating in the columns view changes
-            // the owner's path, and changing the owner's path changes the view. The owner must
-            // expose that property, or the binding does nothing.
+            // Two-way binding to the owner's first pane path (the window stands beside that pane):
+            // navigating in the columns view changes the pane's path, and changing the pane's
+            // path changes the view.
             Binding binding = new Binding();
             binding.Source = this.Owner;
-            binding.Path = new PropertyPath("mPathBinder");
+            binding.Path = new PropertyPath("mPathBinder1");
             binding.Mode = BindingMode.TwoWay;
             binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
             BindingOperations.SetBinding(fsItems, ColumnsUserControl.mPathProperty, binding);

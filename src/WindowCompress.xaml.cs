@@ -105,7 +105,7 @@ namespace Melratra
             CancelZipTokenSource = new CancellationTokenSource();
 
             // Only the first path is checked; it alone decides Location.
-            if (cHelperFiles.ContainsInvalidFilenameCharacters(filesToArchive[0]))
+            if (cHelperFiles.ContainsInvalidFilenameCharacters(Path.GetFileName(filesToArchive[0])))
             {
                 MyEventAggregator.TwoMessages(false, "", string.Format((string)Application.Current.FindResource("MSG_F_InvalidCharacters"), filesToArchive[0]));
                 return;

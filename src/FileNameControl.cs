@@ -185,6 +185,22 @@ namespace Melratra
 			}).ContinueWith(task => completed=true);
 		}
 
+        // Trims a name to the width, ending it with ".." when it does not fit; the tooltip then shows the whole name
+		private string GetTrimmedPath(double width, string mytext)
+		{
+			if (mytext == "") return "";
+			if (CanStringFit(mytext, width))
+			{
+				ToolTipDisable();
+				return mytext;
+			}
+			ToolTipEnable();
+			while (!CanStringFit(mytext, width))
+				mytext = mytext.Substring(0, mytext.Length - 1);
+			if (mytext.Length < 2) return mytext;
+			return mytext.Substring(0, mytext.Length - 2) + "..";
+		}
+
         // Enables tooltips
 		void ToolTipEnable()
 		{

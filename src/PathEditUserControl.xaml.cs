@@ -45,8 +45,8 @@ namespace Melratra
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Edit()
 		{
-			// The editor starts from Item1 while the button shows Item2. mPath has no default
-			// value, so this throws until it is set.
+			// The editor starts from Item1 while the button shows Item2; mPath is bound to the
+			// columns' path.
 			ColumnHolderPathTextBox.Text = mPath.Item1;
 			ColumnHolderPathTextBox.Visibility = Visibility.Visible;
 			ColumnHolderPathTextBox.SelectAll();

@@ -358,9 +358,9 @@ namespace Melratra.Properties {
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("100,100,800,600")]
-        public global::System.Windows.Rect HelpWindowPosition {
+        public System.Windows.Rect HelpWindowPosition {
             get {
-                return ((global::System.Windows.Rect)(this["HelpWindowPosition"]));
+                return ((System.Windows.Rect)(this["HelpWindowPosition"]));
             }
             set {
                 this["HelpWindowPosition"] = value;
@@ -897,9 +897,9 @@ namespace Melratra.Properties {
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("100,100,800,600")]
-        public global::System.Windows.Rect SettingsWindowPosition {
+        public System.Windows.Rect SettingsWindowPosition {
             get {
-                return ((global::System.Windows.Rect)(this["SettingsWindowPosition"]));
+                return ((System.Windows.Rect)(this["SettingsWindowPosition"]));
             }
             set {
                 this["SettingsWindowPosition"] = value;
@@ -1040,9 +1040,9 @@ namespace Melratra.Properties {
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("Ascending")]
-        public global::System.ComponentModel.ListSortDirection SortFilesDirection {
+        public System.ComponentModel.ListSortDirection SortFilesDirection {
             get {
-                return ((global::System.ComponentModel.ListSortDirection)(this["SortFilesDirection"]));
+                return ((System.ComponentModel.ListSortDirection)(this["SortFilesDirection"]));
             }
             set {
                 this["SortFilesDirection"] = value;
@@ -1062,9 +1062,9 @@ namespace Melratra.Properties {
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("Ascending")]
-        public global::System.ComponentModel.ListSortDirection SortFoldersDirection {
+        public System.ComponentModel.ListSortDirection SortFoldersDirection {
             get {
-                return ((global::System.ComponentModel.ListSortDirection)(this["SortFoldersDirection"]));
+                return ((System.ComponentModel.ListSortDirection)(this["SortFoldersDirection"]));
             }
             set {
                 this["SortFoldersDirection"] = value;
@@ -1249,9 +1249,9 @@ namespace Melratra.Properties {
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("0,0,0,0")]
-        public global::System.Windows.Rect WindowPosition {
+        public System.Windows.Rect WindowPosition {
             get {
-                return ((global::System.Windows.Rect)(this["WindowPosition"]));
+                return ((System.Windows.Rect)(this["WindowPosition"]));
             }
             set {
                 this["WindowPosition"] = value;

@@ -16,7 +16,7 @@ namespace Melratra
         enum LayoutModes
         {
             OC,
-            COMMANDER,
+            SINGLE,
             DUAL,
             VERTICAL
         }

@@ -247,7 +247,7 @@ namespace Melratra
                 // if we are on the last panel, open up the focused item
                 if (FolderPanel.Count() == panelnumber + 1)
                 {
-                    ListBoxItem lbiClicked = cHelper.GetLBIFocused(folderListBox);
+                    ListBoxItem lbiClicked = cHelper.GetFocusedLBI(folderListBox);
                     if (lbiClicked == null) return;
                     OpenFolderOrShare(panelnumber, lbiClicked);
 

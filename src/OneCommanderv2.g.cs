@@ -340,7 +340,7 @@ namespace Melratra {
 		private void FLB_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
 		{
 			// Look for an anchestor of the source element that is a FolderListBox
-			var lb = Helpers.cHelper.FindAnchestor<FolderListBox>((DependencyObject)e.OriginalSource);
+			var lb = cHelper.FindAnchestor<FolderListBox>((DependencyObject)e.OriginalSource);
 			if (lb == null) return;
 			// Once we know the original source element is inside a folderlistbox, we look for a ListBoxItem that is or is inside an anchestor
 			var sourceItem = ItemsControl.ContainerFromElement(lb, e.OriginalSource as DependencyObject) as ListBoxItem;
@@ -367,7 +367,7 @@ namespace Melratra {
 			}
 
 			// Set last used ListBox to the right one
-			var cuc = Helpers.cHelper.FindAnchestor<ColumnsUserControl>((DependencyObject)e.OriginalSource);
+			var cuc = cHelper.FindAnchestor<ColumnsUserControl>((DependencyObject)e.OriginalSource);
 			if (cuc != null)
 			{
 				if (cuc == myColumnUserControl1) SetLastUsedFFControlLB(myFFControl1.myFFListBox);
@@ -446,7 +446,7 @@ namespace Melratra {
 				return;
 			}
 
-			FFControl ff = Helpers.cHelper.GetFFControlFromLB(LastUsedFFControlLB);
+			FFControl ff = cHelper.GetFFControlFromLB(LastUsedFFControlLB);
 			if (ff.Name != null && ff.Name == "myFFControl2")
 			{
 				myColumnUserControl2.path.Edit();
@@ -460,7 +460,7 @@ namespace Melratra {
 		private void ToggleColumnsOpen(int columnToExpand = 0)
 		{
 			if (LayoutMode == LayoutModes.OC) return;
-			FFControl ff = Helpers.cHelper.GetFFControlFromLB(LastUsedFFControlLB);
+			FFControl ff = cHelper.GetFFControlFromLB(LastUsedFFControlLB);
 			if ((ff.Name != null && ff.Name == "myFFControl2") || columnToExpand == 2)
 			{
 				if (myColumnUserControl2.ColumnPathMode)

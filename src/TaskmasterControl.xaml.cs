@@ -356,4 +356,99 @@ namespace Melratra
         }
         #endregion
     }
+
+    /// <summary>
+    /// Shows the date of a row, e.g. the source's last write time; anything that is not a date
+    /// shows empty.
+    /// </summary>
+    [ValueConversion(typeof(DateTime), typeof(string))]
+    public class DateTimeConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            if (value is DateTime)
+                return ((DateTime)value).ToString("g", culture);
+            return "";
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    /// <summary>
+    /// Shows a size in bytes in the unit that suits it, e.g. 1536 gives "1.5 KB".
+    /// </summary>
+    [ValueConversion(typeof(long), typeof(string))]
+    public class FilesizeConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            if (value is long)
+                return cHelperFiles.FileSizeConverter((long)value);
+            return "";
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    /// <summary>
+    /// Gives a column header's sort direction as its name ("Ascending", "Descending") for the
+    /// header's triggers; an unsorted column gives null.
+    /// </summary>
+    public class SortDirectionConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            if (value is ListSortDirection)
+                return value.ToString();
+            return null;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    /// <summary>
+    /// True while a column header is sorted, false when it is not, so the sort arrow can be hidden.
+    /// </summary>
+    public class DataGridHeaderConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return value is ListSortDirection;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    /// <summary>
+    /// Shows a status icon only for the item state named by State: "true" done, "false" failed,
+    /// "" (or no value yet) pending.
+    /// </summary>
+    [ValueConversion(typeof(string), typeof(Visibility))]
+    public class IsOKToVisibilityConverter : IValueConverter
+    {
+        public string State { get; set; } = "";
+
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            string isOK = value as string ?? "";
+            return isOK == State ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
 }

@@ -52,7 +52,7 @@ namespace Melratra {
         private bool isPaused { get; set; } = false;
 
         public static readonly DependencyProperty isWorkingProperty = DependencyProperty.Register(
-            "IsWorking", typeof(Boolean), typeof(cList), new PropertyMetadata(null));
+            "IsWorking", typeof(Boolean), typeof(cList), new PropertyMetadata(false));
 
         private bool IsCanceled {
             get {
@@ -81,7 +81,7 @@ namespace Melratra {
         }
 
         public static readonly DependencyProperty ItemsPendingProperty = DependencyProperty.Register(
-            "ItemsPending", typeof(int), typeof(cList), new PropertyMetadata(null));
+            "ItemsPending", typeof(int), typeof(cList), new PropertyMetadata(0));
 
         public int ItemsPending {
             get { return (int)GetValue(ItemsPendingProperty); }
@@ -89,14 +89,14 @@ namespace Melratra {
         }
 
         public static readonly DependencyProperty ItemsOKProperty = DependencyProperty.Register(
-               "ItemsOK", typeof(int), typeof(cList), new PropertyMetadata(null));
+               "ItemsOK", typeof(int), typeof(cList), new PropertyMetadata(0));
 
         public int ItemsOK {
             get { return (int)GetValue(ItemsOKProperty); }
             set { SetValue(ItemsOKProperty, value); }
         }
         public static readonly DependencyProperty ItemsErrorsProperty = DependencyProperty.Register(
-       "ItemsErrors", typeof(int), typeof(cList), new PropertyMetadata(null));
+       "ItemsErrors", typeof(int), typeof(cList), new PropertyMetadata(0));
 
         public int ItemsErrors {
             get { return (int)GetValue(ItemsErrorsProperty); }

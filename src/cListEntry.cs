@@ -350,8 +350,9 @@ namespace Melratra
                 if (fileSize != value)
                 {
                     fileSize = value;
-                    // Only the formatted size is announced, since that is what the list displays.
+                    // Both the raw size (shown by the Taskmaster grid) and the formatted size are announced.
                     OnPropertyChanged("FileSizeMB");
+                    OnPropertyChanged("FileSize");
                 }
             }
         }

@@ -19,6 +19,22 @@ namespace Melratra.Tests
         }
 
         [Fact]
+        public void FixedSizedQueue_ResetStartsANewRunWithoutTheOldSamples()
+        {
+            // Each queue run resets the buffer, so its ETA divides by this run's speeds only.
+            var q = new FixedSizedQueue();
+            q.Enqueue(10);
+            q.Enqueue(30);
+            q.Reset();
+            Assert.Equal(1, q.AverageSpeedTotal);
+            Assert.Equal(1, q.AverageSpeedNow);
+            Assert.Empty(q.qaverage);
+            q.Enqueue(8);
+            Assert.Equal(8, q.AverageSpeedTotal);
+            Assert.Equal(8, q.AverageSpeedNow);
+        }
+
+        [Fact]
         public void RangeObservableCollection_AddRangeToEmptyListRaisesOneReset()
         {
             var c = new RangeObservableCollection<int>();

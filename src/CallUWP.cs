@@ -6,7 +6,6 @@ using Alphaleonis.Win32.Filesystem;
 using System.Management;
 using System.Windows.Threading;
 using System.Runtime.InteropServices;
-using ShellBrowser;
 using System.Runtime.CompilerServices;
 
 namespace Melratra

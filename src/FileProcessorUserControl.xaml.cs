@@ -54,7 +54,7 @@ namespace Melratra
             try {
                 // Touching SupportedFormats loads the native Magick library. A broken native
                 // runtime throws here rather than later.
-                var dumbvariable = MagickNET.SupportedFormats.Any<MagickFormatInfo>();
+                var dumbvariable = MagickNET.SupportedFormats.Any<IMagickFormatInfo>();
                 isInitalized = true;
                 return true;
             }
@@ -100,7 +100,7 @@ namespace Melratra
                     CacheDir = temppath2;
                     // Magick.NET writes its pixel cache to this folder. It must exist before the
                     // library is first used below.
-                    MagickAnyCPU.CacheDirectory = CacheDir;
+                    MagickNET.SetTempDirectory(CacheDir);
                 }
                 catch(Exception ex) //prevent app crash on startup.
                 {
@@ -257,7 +257,7 @@ namespace Melratra
             if (!Properties.Settings.Default.IsPro) PRO = "[PRO] ";
             // Every writable format becomes an operation keyed by its enum name. The lowercased
             // key is also used as the new file extension in PreviewFileOperations.
-            foreach (var f in MagickNET.SupportedFormats.Where(x => x.IsWritable)) {
+            foreach (var f in MagickNET.SupportedFormats.Where(x => x.SupportsWriting)) {
                 FileOperationsCollection.Add(new Tuple<string, string>(f.Format.ToString(), PRO + "Convert to " + f.Format.ToString() + " | " + f.Description));
             }
 
@@ -864,7 +864,7 @@ namespace Melratra
             if (format == "txt" || format == "pdf") return false;
             // Uses a substring match on the format name, so an extension that is part of another
             // readable format's name also counts as supported.
-            return MagickNET.SupportedFormats.Any(x => x.Format.ToString().ToLowerInvariant().Contains(format) && x.IsReadable);
+            return MagickNET.SupportedFormats.Any(x => x.Format.ToString().ToLowerInvariant().Contains(format) && x.SupportsReading);
         }
         
         private void ApplySettings()
@@ -939,11 +939,11 @@ namespace Melratra
         {
             // Width and height must parse even when resize is off, because Process stops on any
             // error here.
-            if (!int.TryParse(ResizeWidthTXT.Text, out processSettings.Width)) {
+            if (!uint.TryParse(ResizeWidthTXT.Text, out processSettings.Width)) {
                 System.Windows.MessageBox.Show("Error in Width");
                 return false;
             }
-            if (!int.TryParse(ResizeHeightTXT.Text, out processSettings.Height)) {
+            if (!uint.TryParse(ResizeHeightTXT.Text, out processSettings.Height)) {
                 System.Windows.MessageBox.Show("Error in Height");
                 return false;
             }
@@ -1217,17 +1217,17 @@ namespace Melratra
                         try
                         {
                             //Dont break if we dont have color profiles
-                            ColorProfile existingProfile = mimage.GetColorProfile();
+                            IColorProfile existingProfile = mimage.GetColorProfile();
                             // Adding sRGB first gives an image with no embedded profile a source
                             // profile, so the next AddProfile can convert from it. Failures here
                             // are swallowed so that a missing profile does not stop the file.
                             if (existingProfile == null)
-                                mimage.AddProfile(ColorProfile.SRGB);
-                            mimage.AddProfile(processSettings.ImageColorProfile);
+                                mimage.SetProfile(ColorProfile.SRGB);
+                            mimage.SetProfile(processSettings.ImageColorProfile);
                         }
                         catch { };
                     }
-                    if (processSettings.bChangeImageQuality) mimage.Quality = processSettings.ImageQuality;
+                    if (processSettings.bChangeImageQuality) mimage.Quality = (uint)processSettings.ImageQuality;
 
                     // The watermark is drawn into a 1000x20 area placed by the chosen gravity,
                     // which is always Southwest here.

@@ -1,4 +1,3 @@
-using Hardcodet.Wpf.TaskbarNotification;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

@@ -1,5 +1,4 @@
 using Alphaleonis.Win32.Filesystem;
-using Melratra.Windows;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

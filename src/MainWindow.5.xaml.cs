@@ -10,8 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Interop;
-using FluentWPF;
-using ShellBrowser;
 using System.Runtime.CompilerServices;
 using System.Windows.Shell;
 using System.Diagnostics.Eventing.Reader;

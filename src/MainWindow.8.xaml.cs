@@ -1,6 +1,5 @@
 using Melratra.Properties;
 using Reactive.EventAggregator;
-using ShellBrowser;
 using System;
 using System.Net.NetworkInformation;
 using System.Reactive.Linq;

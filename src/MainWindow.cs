@@ -1,5 +1,4 @@
 using Alphaleonis.Win32.Filesystem;
-using Hardcodet.Wpf.TaskbarNotification;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

@@ -105,7 +105,6 @@ namespace Melratra
 
 
 
-        HotKey hotkey;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void app_DispatcherUnhandledException(object sender,
@@ -296,7 +295,6 @@ namespace Melratra
 
         HwndSource hWndSource;
 
-        Jam.Shell.ShellTreeView shellTreeView;
 
         /// <summary>
         /// A no-op delegate, stored once so it can be reused wherever an empty action is needed.
@@ -341,7 +339,6 @@ namespace Melratra
         AdornerPopup _adornerpopup;
 
 
-        ShellChangeNotifier shellChangeNotifier1;
 
 
         System.ComponentModel.BackgroundWorker FSMonitorWorker;

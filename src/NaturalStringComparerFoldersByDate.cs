@@ -1,4 +1,3 @@
-using FileSystemControls;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -19,8 +19,8 @@ namespace Melratra
         public int SequentialNumberFilesStart = 0;
 
         public bool bResize = false;
-        public int Width = 0;
-        public int Height = 0;
+        public uint Width = 0;
+        public uint Height = 0;
         /// <summary>
         /// Undefined leaves the interpolation method and the filter to ImageMagick's own defaults.
         /// </summary>

@@ -378,7 +378,7 @@ namespace Melratra
     }
 
     /// <summary>
-    /// Shows a size in bytes in the unit that suits it, e.g. 1536 gives "1.5 KB".
+    /// Shows a size in bytes the way the file lists do (cHelperFiles.FileSizeConverter), e.g. "3.2 MB".
     /// </summary>
     [ValueConversion(typeof(long), typeof(string))]
     public class FilesizeConverter : IValueConverter

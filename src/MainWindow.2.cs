@@ -559,7 +559,7 @@ namespace Melratra
 
         private async void FSWTimer_Callback(object state)
         {
-            this.Dispatcher.BeginInvoke(new System.Action(ProcessFSWQueue), DispatcherPriority.Background);
+            this.Dispatcher.BeginInvoke(new System.Action(mWatcher_Changed), DispatcherPriority.Background);
             // The timer is one-shot with an infinite period and is rearmed for 1000 ms after each
             // tick, so ticks never pile up.
             FSWTimer.Change(1000, Timeout.Infinite);

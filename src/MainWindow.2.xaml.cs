@@ -170,7 +170,7 @@ namespace Melratra
 
         #region Shell Context Menu Open
 
-        void FFOpenContextMenuForSelection(object sender, ListBoxItem lbi)
+        void FFOpenContextMenuForSelection(object sender, ListBoxItem lbi = null)
         {
             // Called from FF_MouseRightButtonUp
 

@@ -262,25 +262,25 @@ namespace Melratra
                                 switch (o.change)
                                 {
                                     case FSEvent.ChangeTypes.Deleted:
-                                        FFControl1.cFF.ShowItem(o.path);
+                                        myFFControl1.LogFileDeleted(o.path);
                                         break;
                                     case FSEvent.ChangeTypes.Created when Properties.Settings.Default.FWAutoNewFF == true:
-                                        FFControl1.RefreshFF();
+                                        myFFControl1.OpenPath(false);
                                         break;
                                     // Case order matters here: this guarded Changed case and the
                                     // next one must come before the plain Changed case, or that
                                     // case would catch every change and these panes would never
                                     // refresh.
                                     case FSEvent.ChangeTypes.Changed when o.path.ToLower() == (mPathBinder1.Item1 + ".rename").ToLower():
-                                        FFControl1.RefreshFF();
+                                        myFFControl1.OpenPath(false);
                                         break;
                                     case FSEvent.ChangeTypes.Changed when o.path.ToLower() == (mPathBinder1.Item1 + ".search").ToLower():
-                                        FFControl1.RefreshFF();
+                                        myFFControl1.OpenPath(false);
                                         break;
                                     // Any other change to an item in pane 1 only marks that item
                                     // and does not reload the folder.
                                     case FSEvent.ChangeTypes.Changed:
-                                        FFControl1.MarkItem(o.path);
+                                        myFFControl1.LogFileChanged(o.path);
                                         break;
                                 }
                             }
@@ -289,13 +289,13 @@ namespace Melratra
                                 switch (o.change)
                                 {
                                     case FSEvent.ChangeTypes.Deleted:
-                                        FFControl2.cFF.ShowItem(o.path);
+                                        myFFControl2.LogFileDeleted(o.path);
                                         break;
                                     case FSEvent.ChangeTypes.Created when Properties.Settings.Default.FWAutoNewFF == true:
-                                        FFControl2.RefreshFF();
+                                        myFFControl2.OpenPath(false);
                                         break;
                                     case FSEvent.ChangeTypes.Changed:
-                                        FFControl2.MarkItem(o.path);
+                                        myFFControl2.LogFileChanged(o.path);
                                         break;
                                 }
                             }
@@ -309,18 +309,18 @@ namespace Melratra
                                 // When the old name equals the watched folder path with ".rename"
                                 // appended, the whole pane reloads; otherwise only the item is
                                 // marked with its new name.
-                                if (FWWatching(FFControl1.mPathBinder.Item1) &&
-                                         o1.Equals(FFControl1.mPathBinder.Item1 + ".rename",
+                                if (FWWatching(myFFControl1.mPath.Item1) &&
+                                         o1.Equals(myFFControl1.mPath.Item1 + ".rename",
                                          StringComparison.InvariantCultureIgnoreCase))
-                                    FFControl1.RefreshFF();
-                                else if (IsInMyFFControl(1, o.path)) FFControl1.MarkItem(o.path, n1);
+                                    myFFControl1.OpenPath(false);
+                                else if (IsInMyFFControl(1, o.path)) myFFControl1.LogFileRenamed(o.path, n1);
 
-                                if (FWWatching(FFControl2.mPathBinder.Item1) &&
-                                    FFControl2.IsVisible &&
-                                    o1.Equals(FFControl2.mPathBinder.Item1 + ".rename",
+                                if (FWWatching(myFFControl2.mPath.Item1) &&
+                                    myFFControl2.IsVisible &&
+                                    o1.Equals(myFFControl2.mPath.Item1 + ".rename",
                                         StringComparison.InvariantCultureIgnoreCase))
-                                    FFControl2.RefreshFF();
-                                else if (IsInMyFFControl(2, o.path)) FFControl2.MarkItem(o.path, n1);
+                                    myFFControl2.OpenPath(false);
+                                else if (IsInMyFFControl(2, o.path)) myFFControl2.LogFileRenamed(o.path, n1);
                             }
                         }
                     }));
@@ -384,7 +384,7 @@ namespace Melratra
                         driveLetter = e.NewEvent.GetPropertyValue("DriveName").ToString();
                         this.Dispatcher.BeginInvoke((Action)(() =>
                         {
-                            this.DrvCtrlAdd(driveLetter);
+                            this.DriveAdd(driveLetter);
                         }));
                     }
                     catch (Exception)
@@ -395,7 +395,7 @@ namespace Melratra
                     this.Dispatcher.BeginInvoke((Action)(() =>
                     {
                         // A removal event carries no drive name, so an empty string is passed.
-                        this.DrvCtrlAdd(""); // drive removed
+                        this.DriveAdd(""); // drive removed
                     }));
                     break;
             }
@@ -534,7 +534,6 @@ namespace Melratra
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async Task WindowRestored()
         {
-            await FFControl1.testnv();
 
 
 

@@ -550,7 +550,7 @@ namespace Melratra {
             USBWatcherInit();
 
             // Window drops
-            myDrivesControl.LB.Drop += FF_Drop;
+            myDrivesControl.LB.Drop += cHelper_ListBox_Drop;
             myDrivesControl.LB.MouseRightButtonUp += myDrivesControl_MouseRightButtonUp;
             myDrivesControl.LB.PreviewMouseLeftButtonDown += myDrivesControl_PreviewMouseLeftButtonDown;
             myDrivesControl.LB.MouseLeftButtonUp += myDrivesControl_MouseLeftButtonUp;

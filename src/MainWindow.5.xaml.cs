@@ -207,93 +207,25 @@ namespace Melratra
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async void CommandInterpanelCopyRight_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            await myFFControl2.FilesystemPasteAsync(myFFControl1.myFFListBox.SelectedItems.Cast<FileData>());
+            ActionCopyFilesClick(sender, e);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async void CommandInterpanelMoveRight_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            // Materialized before the paste runs, so the list reflects the selection at the moment
-            // of the command even if the paste changes the panel selection.
-            var sources_paths = myFFControl1.myFFListBox.SelectedItems.Cast<FileSystemInfo>().Select(item => item.FullName);
-            await myFFControl2.myFFListBox.GetFFControl().FilesystemPasteAsync(myFFControl1.myFFListBox.SelectedItems.Cast<FileData>());
-
-            //If copy-paste worked well all destinations should exist, and be inside FF2.mPath
-            if (myFFControl1.myFFListBox.GetFFControl().mPath.Item1 == myFFControl2.myFFListBox.GetFFControl().mPath.Item1 || myFFControl1.mPath.Item1 == myFFControl2.myFFListBox.GetFFControl().mPath.Item1 || myFFControl1.W_ADDRESSBAR_TEXT == myFFControl2.W_ADDRESSBAR_TEXT)
-            {
-                var dest_paths = myFFControl2.mListImplem.Cast<FileSystemInfo>().Select(item => item.FullName);
-                int mi = 0;
-                string cmd = "";
-                while (mi < sources_paths.Count() && !dest_paths.Contains(sources_paths.ToList()[mi])) mi++;
-                // When any source path is found in the destination listing (mi less than the
-                // count), nothing is removed.
-                if (mi == sources_paths.Count())
-                {
-                    mi = 0;
-                    while (mi < sources_paths.Count())
-                    {
-                        // Both branches build the same quoted entry, so a folder and a file end up
-                        // as the same token, for example "C:\a\b.txt" followed by a space.
-                        if (FileData.isDirectory(sources_paths.ToList()[mi])) cmd += "\"" + sources_paths.ToList()[mi] + "\" ";
-                        else cmd += "\"" + sources_paths.ToList()[mi] + "\" ";
-                        mi += 1;
-                    }
-                    // An empty selection leaves cmd empty, so no remove operation is started.
-                    if (cmd != "")
-                    {
-                        // The space-separated, quoted path list is handed to the left panel as one
-                        // remove operation on the original items.
-                        myFFControl1.Operation(cmd, FileData.FileOperation.RemoveItem, true);
-                        // Uses the last entry of the destination listing. This is evaluated lazily
-                        // against mListImplem at this point, after the remove has been issued.
-                        myFFControl2.FocusSelectedItem(dest_paths.Last());
-                    }
-                }
-            }
-
-
-
+            ActionMoveFilesClick(sender, e);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async void CommandInterpanelCopyLeft_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            await myFFControl1.FilesystemPasteAsync(myFFControl2.myFFListBox.SelectedItems.Cast<FileData>());
+            ActionCopyFiles2Click(sender, e);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async void CommandInterpanelMoveLeft_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            // Same rules as the right-hand move, with the panels reversed: the sources come from
-            // the right panel and the destination is the left panel.
-            var sources_paths = myFFControl2.myFFListBox.SelectedItems.Cast<FileSystemInfo>().Select(item => item.FullName);
-            await myFFControl1.myFFListBox.GetFFControl().FilesystemPasteAsync(myFFControl2.myFFListBox.SelectedItems.Cast<FileData>());
-
-            //If copy-paste worked well all destinations should exist, and be inside FF1.mPath
-            if (myFFControl2.myFFListBox.GetFFControl().mPath.Item1 == myFFControl1.myFFListBox.GetFFControl().mPath.Item1 || myFFControl2.mPath.Item1 == myFFControl1.myFFListBox.GetFFControl().mPath.Item1 || myFFControl2.W_ADDRESSBAR_TEXT == myFFControl1.W_ADDRESSBAR_TEXT)
-            {
-                var dest_paths = myFFControl1.mListImplem.Cast<FileSystemInfo>().Select(item => item.FullName);
-                int mi = 0;
-                string cmd = "";
-                while (mi < sources_paths.Count() && !dest_paths.Contains(sources_paths.ToList()[mi])) mi++;
-                if (mi == sources_paths.Count())
-                {
-                    mi = 0;
-                    while (mi < sources_paths.Count())
-                    {
-                        if (FileData.isDirectory(sources_paths.ToList()[mi])) cmd += "\"" + sources_paths.ToList()[mi] + "\" ";
-                        else cmd += "\"" + sources_paths.ToList()[mi] + "\" ";
-                        mi += 1;
-                    }
-                    if (cmd != "")
-                    {
-                        // The quoted list is sent as one remove operation on the right panel.
-                        myFFControl2.Operation(cmd, FileData.FileOperation.RemoveItem, true);
-                        myFFControl1.FocusSelectedItem(dest_paths.Last());
-                    }
-                }
-            }
-
+            ActionMoveFiles2Click(sender, e);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -323,8 +255,8 @@ namespace Melratra
         {
             // Panel 2 is checked first. If focus is somehow reported in both, only panel 2
             // receives the new item.
-            if (myFFControl2.IsKeyboardFocusWithin) myFFControl2.myFFListBox.GetFFControl().Operation("NEW FILE", FileData.FileOperation.NewItem);
-            else if (myFFControl1.IsKeyboardFocusWithin) myFFControl1.myFFListBox.GetFFControl().Operation("NEW FILE", FileData.FileOperation.NewItem);
+            if (myFFControl2.IsKeyboardFocusWithin) PopupNewFileOpen(myFFControl2.myFFListBox);
+            else if (myFFControl1.IsKeyboardFocusWithin) PopupNewFileOpen(myFFControl1.myFFListBox);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -336,8 +268,8 @@ namespace Melratra
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async void CommandToolbarNewFolder_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            if (myFFControl2.IsKeyboardFocusWithin) myFFControl2.myFFListBox.GetFFControl().Operation("NEW DIR", FileData.FileOperation.NewItem);
-            else if (myFFControl1.IsKeyboardFocusWithin) myFFControl1.myFFListBox.GetFFControl().Operation("NEW DIR", FileData.FileOperation.NewItem);
+            if (myFFControl2.IsKeyboardFocusWithin) PopupNewFolderOpen(myFFControl2.myFFListBox);
+            else if (myFFControl1.IsKeyboardFocusWithin) PopupNewFolderOpen(myFFControl1.myFFListBox);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -349,8 +281,8 @@ namespace Melratra
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async void CommandToolbarNewNote_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            if (myFFControl2.IsKeyboardFocusWithin) myFFControl2.myFFListBox.GetFFControl().Operation("NEW NOTE", FileData.FileOperation.NewItem);
-            else if (myFFControl1.IsKeyboardFocusWithin) myFFControl1.myFFListBox.GetFFControl().Operation("NEW NOTE", FileData.FileOperation.NewItem);
+            if (myFFControl2.IsKeyboardFocusWithin) PopupToDoOpen(myFFControl2.myFFListBox);
+            else if (myFFControl1.IsKeyboardFocusWithin) PopupToDoOpen(myFFControl1.myFFListBox);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -362,10 +294,8 @@ namespace Melratra
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async void CommandToolbarCut_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            // This checks selection rather than focus, so selections in both panels are each cut,
-            // one after the other.
-            if (myFFControl1.myFFListBox.SelectedItems.Count > 0) await myFFControl1.myFFListBox.GetFFControl().FilesystemMoveAsync();
-            if (myFFControl2.myFFListBox.SelectedItems.Count > 0)  await myFFControl2.myFFListBox.GetFFControl().FilesystemMoveAsync();
+            // The clipboard holds one selection: the focused pane's, which is the last used one.
+            CommandCut(LastUsedFFControlLB);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -377,8 +307,7 @@ namespace Melratra
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async void CommandToolbarCopy_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-           if (myFFControl1.myFFListBox.SelectedItems.Count > 0)  await myFFControl1.myFFListBox.GetFFControl().FilesystemCopyAsync();
-           if (myFFControl2.myFFListBox.SelectedItems.Count > 0)  await myFFControl2.myFFListBox.GetFFControl().FilesystemCopyAsync();
+            CommandCopy(LastUsedFFControlLB);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -390,8 +319,8 @@ namespace Melratra
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async void CommandToolbarPaste_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            if (myFFControl2.IsKeyboardFocusWithin) await myFFControl2.FilesystemPasteAsync();
-            else if (myFFControl1.IsKeyboardFocusWithin) await myFFControl1.FilesystemPasteAsync();
+            // Pastes into the focused pane, which is the last used one.
+            TEditPaste_Click(sender, e);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -403,10 +332,8 @@ namespace Melratra
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async void CommandToolbarRename_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            // As with cut, copy and delete, every panel that has a selection is acted on, not only
-            // the focused one.
-            if (myFFControl1.myFFListBox.SelectedItems.Count > 0) myFFControl1.myFFListBox.GetFFControl().FilesystemRename();
-            if (myFFControl2.myFFListBox.SelectedItems.Count > 0) myFFControl2.myFFListBox.GetFFControl().FilesystemRename();
+            // The rename popup holds one item: the first selected one of the focused pane.
+            ActionRenameClick(sender, e);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -418,8 +345,19 @@ namespace Melratra
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async void CommandToolbarDelete_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            if (myFFControl1.myFFListBox.SelectedItems.Count > 0) await myFFControl1.myFFListBox.GetFFControl().FilesystemDeleteSelectAsync();
-            if (myFFControl2.myFFListBox.SelectedItems.Count > 0)  await myFFControl2.myFFListBox.GetFFControl().FilesystemDeleteSelectAsync();
+            // As the Delete key: the focused pane's selection, through the delete popup when the
+            // settings ask for it, else to the recycle bin.
+            System.Collections.Specialized.StringCollection toDelete = SelectionToStringCollection(LastUsedFFControlLB);
+            if (Properties.Settings.Default.DeletePrompt)
+            {
+                ItemsToDelete = toDelete;
+                PopupDeleteOpen(null);
+            }
+            else
+            {
+                MakeItemsGrayForDeletion(LastUsedFFControlLB);
+                ShellContextMenuCommandRunInNewThread(toDelete, "delete");
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

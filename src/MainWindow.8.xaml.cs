@@ -150,7 +150,7 @@ namespace Melratra
 
         async void ActionRenameClick(object sender, ExecutedRoutedEventArgs e)
         {
-            FileFolderListBox ffListBox = LastUsedFFControlLB;
+            ListBox ffListBox = LastUsedFFControlLB;
 
             // With nothing selected, rename does nothing; with several, only the first selected
             // item is renamed.

@@ -74,6 +74,8 @@ namespace Melratra
             if (path == null) return;
             window.UpdateCurrentPathText(path.Item1);
             window.UpdateWindowTitle(1);
+            // A new folder is listed unfiltered (FFControl.OpenPath), so its filter bar closes.
+            if (window.isFilterPanelVisible(1)) window.FilterClear(1);
         }
 
         private static void OnPathChanged2(DependencyObject o, DependencyPropertyChangedEventArgs args)
@@ -83,6 +85,8 @@ namespace Melratra
             if (path == null) return;
             window.UpdateCurrentPathText(path.Item1);
             window.UpdateWindowTitle(2);
+            // A new folder is listed unfiltered (FFControl.OpenPath), so its filter bar closes.
+            if (window.isFilterPanelVisible(2)) window.FilterClear(2);
         }
     }
 }

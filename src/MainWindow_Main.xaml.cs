@@ -70,7 +70,7 @@ namespace Melratra
         {
 
             PanelFavorites.MouseRightButtonUp += PathPanel_MouseRightButtonUp;
-            PanelFavorites.Drop += FF_Drop;
+            PanelFavorites.Drop += cHelper_ListBox_Drop;
             PanelFavorites.LB.MouseDown += PathPanel_MouseDown;
         }
 
@@ -133,7 +133,7 @@ namespace Melratra
         {
 
             PanelRecentPaths.LB.MouseRightButtonUp += PathPanel_MouseRightButtonUp;
-            PanelRecentPaths.Drop += FF_Drop;
+            PanelRecentPaths.Drop += cHelper_ListBox_Drop;
             PanelRecentPaths.LB.MouseDown += PathPanel_MouseDown;
 
         }
@@ -147,7 +147,7 @@ namespace Melratra
             TabListControl myTabControl = (TabListControl)sender;
 
             myTabControl.LB.MouseRightButtonUp += PathPanel_MouseRightButtonUp;
-            myTabControl.Drop += FF_Drop;
+            myTabControl.Drop += cHelper_ListBox_Drop;
             myTabControl.PreviewMouseDown += Tabs_MouseDoubleClick;
 
         }
@@ -186,7 +186,7 @@ namespace Melratra
             myfav.myFFListBox.PreviewMouseLeftButtonDown += FF_PreviewMouseLeftButtonDown;
             myfav.myFFListBox.PreviewMouseLeftButtonUp += FF_PreviewMouseLeftButtonUp;
             myfav.myFFListBox.PreviewMouseMove += FF_MouseMove;
-            myfav.myFFListBox.Drop += FF_Drop;
+            myfav.myFFListBox.Drop += cHelper_ListBox_Drop;
             myfav.myFFListBox.MouseRightButtonUp += FF_MouseRightButtonUp;
             myfav.myFFListBox.IsKeyboardFocusWithinChanged += MyFFListBox_IsKeyboardFocusedChanged;
 
@@ -252,7 +252,7 @@ namespace Melratra
             SearchControl.myFFListBox.PreviewMouseLeftButtonDown += FF_PreviewMouseLeftButtonDown;
             SearchControl.myFFListBox.PreviewMouseLeftButtonUp += FF_PreviewMouseLeftButtonUp;
             SearchControl.myFFListBox.MouseMove += FF_MouseMove;
-            SearchControl.myFFListBox.Drop += FF_Drop;
+            SearchControl.myFFListBox.Drop += cHelper_ListBox_Drop;
             SearchControl.myFFListBox.MouseRightButtonUp += FF_MouseRightButtonUp;
 
 
@@ -449,7 +449,7 @@ namespace Melratra
             WatcherControl.myFFListBox.PreviewMouseLeftButtonDown += FF_PreviewMouseLeftButtonDown;
             WatcherControl.myFFListBox.PreviewMouseLeftButtonUp += FF_PreviewMouseLeftButtonUp;
             WatcherControl.myFFListBox.MouseMove += FF_MouseMove;
-            WatcherControl.myFFListBox.Drop += FF_Drop;
+            WatcherControl.myFFListBox.Drop += cHelper_ListBox_Drop;
             WatcherControl.myFFListBox.MouseRightButtonUp += FF_MouseRightButtonUp;
 
 

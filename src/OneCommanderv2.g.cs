@@ -146,7 +146,7 @@ namespace Melratra {
 		/// </summary>
 		private void FSWTimerStart()
 		{
-			FSWTimer = new Timer(Callback, null, 2000, Timeout.Infinite);
+			FSWTimer = new Timer(FSWTimer_Callback, null, 2000, Timeout.Infinite);
 		}
 
 		#endregion
@@ -189,7 +189,7 @@ namespace Melratra {
 			BindingOperations.SetBinding(myColumnUserControl1, ColumnsUserControl.mPathProperty, myBinding);
 
 			// Handling dragging over the entire panel height
-			myColumnUserControl1.Drop += FF_Drop;
+			myColumnUserControl1.Drop += cHelper_ListBox_Drop;
 			myColumnUserControl1.MouseRightButtonUp += FLB_MouseRightButtonUp;
 			myColumnUserControl1.MouseDown += PathPanel_MouseDown;
 			KeyboardNavigation.SetTabNavigation(myColumnUserControl1, KeyboardNavigationMode.Local);
@@ -210,7 +210,7 @@ namespace Melratra {
 			BindingOperations.SetBinding(myColumnUserControl2, ColumnsUserControl.mPathProperty, myBinding);
 
 			// Handling dragging over the entire panel height
-			myColumnUserControl2.Drop += FF_Drop;
+			myColumnUserControl2.Drop += cHelper_ListBox_Drop;
 			myColumnUserControl2.MouseRightButtonUp += FLB_MouseRightButtonUp;
 			myColumnUserControl2.MouseDown += PathPanel_MouseDown;
 			KeyboardNavigation.SetTabNavigation(myColumnUserControl2, KeyboardNavigationMode.Local);

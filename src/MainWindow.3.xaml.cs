@@ -250,61 +250,62 @@ namespace Melratra
                     // wake-up; TryDequeue can leave o null, which the null check on the UI thread
                     // covers.
                     fsw.FSMonitorResetEvent.WaitOne();
-                    fsw.fileQueue.TryDequeue(out FSEvent o);
+                    fsw.fileQueue.TryDequeue(out object q);
+                    System.IO.FileSystemEventArgs o = q as System.IO.FileSystemEventArgs;
                     // The pane updates run on the UI thread at Background priority, so a burst of
                     // file events is handled after input and rendering work.
                     this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                     {
                         if (o != null)
                         {
-                            if (IsInMyFFControl(1, o.path))
+                            if (IsInMyFFControl(1, o.FullPath))
                             {
-                                switch (o.change)
+                                switch (o.ChangeType)
                                 {
-                                    case FSEvent.ChangeTypes.Deleted:
-                                        FFControl1.cFF.ShowItem(o.path);
+                                    case System.IO.WatcherChangeTypes.Deleted:
+                                        FFControl1.cFF.ShowItem(o.FullPath);
                                         break;
-                                    case FSEvent.ChangeTypes.Created when Properties.Settings.Default.FWAutoNewFF == true:
+                                    case System.IO.WatcherChangeTypes.Created when Properties.Settings.Default.FWAutoNewFF == true:
                                         FFControl1.RefreshFF();
                                         break;
                                     // Case order matters here: this guarded Changed case and the
                                     // next one must come before the plain Changed case, or that
                                     // case would catch every change and these panes would never
                                     // refresh.
-                                    case FSEvent.ChangeTypes.Changed when o.path.ToLower() == (mPathBinder1.Item1 + ".rename").ToLower():
+                                    case System.IO.WatcherChangeTypes.Changed when o.FullPath.ToLower() == (mPathBinder1.Item1 + ".rename").ToLower():
                                         FFControl1.RefreshFF();
                                         break;
-                                    case FSEvent.ChangeTypes.Changed when o.path.ToLower() == (mPathBinder1.Item1 + ".search").ToLower():
+                                    case System.IO.WatcherChangeTypes.Changed when o.FullPath.ToLower() == (mPathBinder1.Item1 + ".search").ToLower():
                                         FFControl1.RefreshFF();
                                         break;
                                     // Any other change to an item in pane 1 only marks that item
                                     // and does not reload the folder.
-                                    case FSEvent.ChangeTypes.Changed:
-                                        FFControl1.MarkItem(o.path);
+                                    case System.IO.WatcherChangeTypes.Changed:
+                                        FFControl1.MarkItem(o.FullPath);
                                         break;
                                 }
                             }
-                            else if (IsInMyFFControl(2, o.path) && Properties.Settings.Default.SecondPanelVisible == true)
+                            else if (IsInMyFFControl(2, o.FullPath) && Properties.Settings.Default.SecondPanelVisible == true)
                             {
-                                switch (o.change)
+                                switch (o.ChangeType)
                                 {
-                                    case FSEvent.ChangeTypes.Deleted:
-                                        FFControl2.cFF.ShowItem(o.path);
+                                    case System.IO.WatcherChangeTypes.Deleted:
+                                        FFControl2.cFF.ShowItem(o.FullPath);
                                         break;
-                                    case FSEvent.ChangeTypes.Created when Properties.Settings.Default.FWAutoNewFF == true:
+                                    case System.IO.WatcherChangeTypes.Created when Properties.Settings.Default.FWAutoNewFF == true:
                                         FFControl2.RefreshFF();
                                         break;
-                                    case FSEvent.ChangeTypes.Changed:
-                                        FFControl2.MarkItem(o.path);
+                                    case System.IO.WatcherChangeTypes.Changed:
+                                        FFControl2.MarkItem(o.FullPath);
                                         break;
                                 }
                             }
                             // Renames are handled apart from the switch, so a rename can reach
                             // both panes; args holds the old name first and the new name second.
-                            if (o.change == FSEvent.ChangeTypes.Renamed)
+                            if (o.ChangeType == System.IO.WatcherChangeTypes.Renamed)
                             {
-                                string o1 = (string)o.args[0];
-                                string n1 = (string)o.args[1];
+                                string o1 = ((System.IO.RenamedEventArgs)o).OldFullPath;
+                                string n1 = o.FullPath;
 
                                 // When the old name equals the watched folder path with ".rename"
                                 // appended, the whole pane reloads; otherwise only the item is
@@ -313,14 +314,14 @@ namespace Melratra
                                          o1.Equals(FFControl1.mPathBinder.Item1 + ".rename",
                                          StringComparison.InvariantCultureIgnoreCase))
                                     FFControl1.RefreshFF();
-                                else if (IsInMyFFControl(1, o.path)) FFControl1.MarkItem(o.path, n1);
+                                else if (IsInMyFFControl(1, o1)) FFControl1.MarkItem(o1, n1);
 
                                 if (FWWatching(FFControl2.mPathBinder.Item1) &&
                                     FFControl2.IsVisible &&
                                     o1.Equals(FFControl2.mPathBinder.Item1 + ".rename",
                                         StringComparison.InvariantCultureIgnoreCase))
                                     FFControl2.RefreshFF();
-                                else if (IsInMyFFControl(2, o.path)) FFControl2.MarkItem(o.path, n1);
+                                else if (IsInMyFFControl(2, o1)) FFControl2.MarkItem(o1, n1);
                             }
                         }
                     }));

@@ -119,12 +119,13 @@ namespace Melratra
         }
 
         /// <summary>
-        /// A letter typed in a pane starts or extends its filter. Space and Backspace reach the
-        /// filter through the key handlers, and shortcuts with Ctrl or Alt stay shortcuts.
+        /// A letter or digit typed in a pane starts or extends its filter, and "." starts a filter
+        /// by file type. It is taken before the list sees it. Space and Backspace reach the filter
+        /// through the key handlers; other characters and keys with Ctrl or Alt stay shortcuts.
         /// </summary>
-        private void anyFFControl_TextInput(object sender, TextCompositionEventArgs e)
+        private void anyFFControl_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            if (string.IsNullOrEmpty(e.Text) || char.IsControl(e.Text[0]) || char.IsWhiteSpace(e.Text[0])) return;
+            if (string.IsNullOrEmpty(e.Text) || !(char.IsLetterOrDigit(e.Text[0]) || e.Text[0] == '.')) return;
             if (Keyboard.Modifiers.HasFlag(ModifierKeys.Control) || Keyboard.Modifiers.HasFlag(ModifierKeys.Alt)) return;
             if (!isNoPopupOpen()) return;
 

@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Melratra.Tests
+{
+    public class FSWTests
+    {
+        static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                if (condition()) return true;
+                Thread.Sleep(50);
+            }
+            return condition();
+        }
+
+        static int Queued(FSW fsw, string path)
+        {
+            return fsw.fileQueue.OfType<FileSystemEventArgs>().Count(e => e.FullPath == path);
+        }
+
+        [Fact]
+        public void Queue_TakesCreatedAndRenamedPathsOnceAndIsClearedByANewPath()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var other = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            Directory.CreateDirectory(other);
+            try
+            {
+                var fsw = new FSW();
+                fsw.Init(true);
+                fsw.FSWSetPath(dir);
+
+                // Created, then written twice: the later Changed events find the path queued.
+                var created = Path.Combine(dir, "new.txt");
+                File.WriteAllText(created, "a");
+                Assert.True(WaitFor(() => Queued(fsw, created) > 0));
+                File.AppendAllText(created, "b");
+                File.AppendAllText(created, "c");
+                Thread.Sleep(500);
+                Assert.Equal(1, Queued(fsw, created));
+
+                // Windows reports a rename, Mono's watcher a delete and a create: either way the
+                // new path reaches the queue.
+                var renamed = Path.Combine(dir, "renamed.txt");
+                File.Move(created, renamed);
+                Assert.True(WaitFor(() => Queued(fsw, renamed) > 0));
+
+                fsw.FSWSetPath(other);
+                Assert.True(fsw.fileQueue.IsEmpty);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+                Directory.Delete(other, true);
+            }
+        }
+    }
+}

@@ -366,7 +366,7 @@ namespace Melratra
 
             if (focusedListItem != null)
             {
-                if (OpenItem(focusedListItem)) return;
+                if (OpenItem(focusedListItem.Content)) return;
             }
 
 

@@ -187,6 +187,7 @@ namespace Melratra
         public void SetWatchDrive(string path)
         {
             fsw.FSWSetPath(path);
+            mPath = new Tuple<string, string>(path, ""); // FSWBufferFlush keeps the events under mPath
             Settings.Default.Workdrive = path;
         }	
 		
@@ -835,6 +836,7 @@ namespace Melratra
             else if (FFType == FFTypes.WATCHER)
             {
                 SortFiles = new cSorting("FileDate", ListSortDirection.Descending);
+                Resources["ffRowTemplateSelector"] = FindResource("ffDataTemplateSelector2");
                 SortSetActiveToggle();
                 SortFilesFunction();
                 fsw.Init(false);
@@ -855,6 +857,7 @@ namespace Melratra
 
 
                 SortFiles = new cSorting(Melratra.Properties.Settings.Default.SortFilesBy, Melratra.Properties.Settings.Default.SortFilesDirection);
+                Resources["ffRowTemplateSelector"] = FindResource("ffDataTemplateSelector");
                 SortSetActiveToggle();
                 SortFilesFunction();
 

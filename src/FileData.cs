@@ -352,9 +352,11 @@ namespace Melratra
         {
             try
             {
-                // Rebuilt so the write time is read again. The relative-date and color caches are
-                // not cleared here, so those two notices hand back their cached values.
+                // Rebuilt so the write time is read again; the relative-date and color caches are
+                // cleared so their notices hand back values worked out from the new date.
                 fsi = new Alphaleonis.Win32.Filesystem.FileInfo(fsi.FullName);
+                fileDateRelative = null;
+                fileDateColor = null;
                 OnPropertyChanged("FileDate");
                 OnPropertyChanged("FileDateDate");
                 OnPropertyChanged("FileDateTime");

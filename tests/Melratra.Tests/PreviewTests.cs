@@ -62,3 +62,94 @@ namespace Melratra.Tests
         }
     }
 }
+
+namespace Melratra.Tests
+{
+    using System;
+    using System.IO;
+    using System.IO.Packaging;
+    using System.Text;
+
+    public class MetadataTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+        public MetadataTests()
+        {
+            Directory.CreateDirectory(dir);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
+
+        private string Docx(string name, bool withDetails)
+        {
+            string path = Path.Combine(dir, name);
+            using (Package package = Package.Open(path, FileMode.Create))
+            {
+                package.PackageProperties.Title = "Report";
+                package.PackageProperties.LastModifiedBy = "Bob";
+                if (!withDetails) return path;
+                package.PackageProperties.Revision = "3";
+                PackagePart app = package.CreatePart(new Uri("/docProps/app.xml", UriKind.Relative), "application/vnd.openxmlformats-officedocument.extended-properties+xml");
+                using (var w = new StreamWriter(app.GetStream()))
+                    w.Write("<Properties xmlns=\"http://schemas.openxmlformats.org/officeDocument/2006/extended-properties\"><TotalTime>45</TotalTime><Pages>2</Pages><Characters>1200</Characters></Properties>");
+                package.CreateRelationship(app.Uri, TargetMode.Internal, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/extended-properties");
+            }
+            return path;
+        }
+
+        [Fact]
+        public void DocumentReaderAddsSuffixesAndRevisionOnlyToValuesPresent()
+        {
+            cMetadataDocument full = UtilMetadataDocument.GetMeta(Docx("full.docx", true));
+            Assert.Equal("Report", full.Title);
+            Assert.Equal("Bob", full.Author);
+            Assert.Equal("2 Pages", full.Pages);
+            Assert.Equal("1200 Characters", full.Characters);
+            Assert.Equal("Rev 3, Editing 00:45:00", full.Details);
+
+            cMetadataDocument bare = UtilMetadataDocument.GetMeta(Docx("bare.docx", false));
+            Assert.Equal("", bare.Pages);
+            Assert.Equal("", bare.Characters);
+            Assert.Equal("", bare.Details);
+
+            Assert.Null(UtilMetadataDocument.GetMeta(Path.Combine(dir, "missing.docx")));
+        }
+
+        [Fact]
+        public void Mp3ReaderShowsLengthsUnderAnHourWithoutHoursAndGivesNullForUnreadableFiles()
+        {
+            // Two seconds of 8 kHz, 8-bit mono sound.
+            string path = Path.Combine(dir, "tone.wav");
+            using (var w = new BinaryWriter(File.Create(path)))
+            {
+                w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + 16000); w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+                w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(8000); w.Write((short)1); w.Write((short)8);
+                w.Write(Encoding.ASCII.GetBytes("data")); w.Write(16000); w.Write(new byte[16000]);
+            }
+            Assert.Equal("00:02", UtilMetadataMP3.GetMeta(path).Length);
+            Assert.Null(UtilMetadataMP3.GetMeta(Path.Combine(dir, "missing.mp3")));
+        }
+
+        [Fact]
+        public void StripsAreChosenByExactLowerCaseExtension()
+        {
+            Assert.True(UtilMetadataVideo.isMetadataSupported("mkv"));
+            Assert.False(UtilMetadataVideo.isMetadataSupported("MKV"));
+            Assert.True(UtilMetadataAudio.isMetadataSupported("flac"));
+            Assert.False(UtilMetadataAudio.isMetadataSupported(".flac"));
+            Assert.True(UtilMetadataDocument.isMetadataSupported("docx"));
+            Assert.True(UtilMetadataOther.isMetadataSupported("lnk"));
+            Assert.False(UtilMetadataOther.isMetadataSupported("txt"));
+        }
+
+        [Fact]
+        public void VideoCodecNumberBecomesItsFourCharacters()
+        {
+            Assert.Equal("H264", UtilMetadataVideo.FourCC(0x34363248));
+        }
+    }
+}

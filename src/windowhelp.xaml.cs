@@ -215,6 +215,7 @@ namespace Melratra
 
             data.Add(new ShortcutPairs(" ", " "));
             data.Add(new ShortcutPairs("Tell me if you are missing something at support@product.example", " "));
+            ShortcutsList.ItemsSource = data;
         }
 
         

@@ -263,25 +263,25 @@ namespace Melratra
                                 switch (o.ChangeType)
                                 {
                                     case System.IO.WatcherChangeTypes.Deleted:
-                                        FFControl1.cFF.ShowItem(o.FullPath);
+                                        myFFControl1.LogFileDeleted(o.FullPath);
                                         break;
                                     case System.IO.WatcherChangeTypes.Created when Properties.Settings.Default.FWAutoNewFF == true:
-                                        FFControl1.RefreshFF();
+                                        myFFControl1.OpenPath(false);
                                         break;
                                     // Case order matters here: this guarded Changed case and the
                                     // next one must come before the plain Changed case, or that
                                     // case would catch every change and these panes would never
                                     // refresh.
                                     case System.IO.WatcherChangeTypes.Changed when o.FullPath.ToLower() == (mPathBinder1.Item1 + ".rename").ToLower():
-                                        FFControl1.RefreshFF();
+                                        myFFControl1.OpenPath(false);
                                         break;
                                     case System.IO.WatcherChangeTypes.Changed when o.FullPath.ToLower() == (mPathBinder1.Item1 + ".search").ToLower():
-                                        FFControl1.RefreshFF();
+                                        myFFControl1.OpenPath(false);
                                         break;
                                     // Any other change to an item in pane 1 only marks that item
                                     // and does not reload the folder.
                                     case System.IO.WatcherChangeTypes.Changed:
-                                        FFControl1.MarkItem(o.FullPath);
+                                        myFFControl1.LogFileChanged(o.FullPath);
                                         break;
                                 }
                             }
@@ -290,13 +290,13 @@ namespace Melratra
                                 switch (o.ChangeType)
                                 {
                                     case System.IO.WatcherChangeTypes.Deleted:
-                                        FFControl2.cFF.ShowItem(o.FullPath);
+                                        myFFControl2.LogFileDeleted(o.FullPath);
                                         break;
                                     case System.IO.WatcherChangeTypes.Created when Properties.Settings.Default.FWAutoNewFF == true:
-                                        FFControl2.RefreshFF();
+                                        myFFControl2.OpenPath(false);
                                         break;
                                     case System.IO.WatcherChangeTypes.Changed:
-                                        FFControl2.MarkItem(o.FullPath);
+                                        myFFControl2.LogFileChanged(o.FullPath);
                                         break;
                                 }
                             }
@@ -310,18 +310,18 @@ namespace Melratra
                                 // When the old name equals the watched folder path with ".rename"
                                 // appended, the whole pane reloads; otherwise only the item is
                                 // marked with its new name.
-                                if (FWWatching(FFControl1.mPathBinder.Item1) &&
-                                         o1.Equals(FFControl1.mPathBinder.Item1 + ".rename",
+                                if (FWWatching(myFFControl1.mPath.Item1) &&
+                                         o1.Equals(myFFControl1.mPath.Item1 + ".rename",
                                          StringComparison.InvariantCultureIgnoreCase))
-                                    FFControl1.RefreshFF();
-                                else if (IsInMyFFControl(1, o1)) FFControl1.MarkItem(o1, n1);
+                                    myFFControl1.OpenPath(false);
+                                else if (IsInMyFFControl(1, o1)) myFFControl1.LogFileRenamed(o1, n1);
 
-                                if (FWWatching(FFControl2.mPathBinder.Item1) &&
-                                    FFControl2.IsVisible &&
-                                    o1.Equals(FFControl2.mPathBinder.Item1 + ".rename",
+                                if (FWWatching(myFFControl2.mPath.Item1) &&
+                                    myFFControl2.IsVisible &&
+                                    o1.Equals(myFFControl2.mPath.Item1 + ".rename",
                                         StringComparison.InvariantCultureIgnoreCase))
-                                    FFControl2.RefreshFF();
-                                else if (IsInMyFFControl(2, o1)) FFControl2.MarkItem(o1, n1);
+                                    myFFControl2.OpenPath(false);
+                                else if (IsInMyFFControl(2, o1)) myFFControl2.LogFileRenamed(o1, n1);
                             }
                         }
                     }));
@@ -385,7 +385,7 @@ namespace Melratra
                         driveLetter = e.NewEvent.GetPropertyValue("DriveName").ToString();
                         this.Dispatcher.BeginInvoke((Action)(() =>
                         {
-                            this.DrvCtrlAdd(driveLetter);
+                            this.DriveAdd(driveLetter);
                         }));
                     }
                     catch (Exception)
@@ -396,7 +396,7 @@ namespace Melratra
                     this.Dispatcher.BeginInvoke((Action)(() =>
                     {
                         // A removal event carries no drive name, so an empty string is passed.
-                        this.DrvCtrlAdd(""); // drive removed
+                        this.DriveAdd(""); // drive removed
                     }));
                     break;
             }
@@ -535,7 +535,6 @@ namespace Melratra
         [MethodImpl(MethodImplOptions.NoInlining)]
         private async Task WindowRestored()
         {
-            await FFControl1.testnv();
 
 
 

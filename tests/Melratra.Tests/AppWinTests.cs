@@ -1,11 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Reactive.EventAggregator;
 using Xunit;
 
 namespace Melratra.Tests
 {
-    public class MessageTests
+    /// <summary>
+    /// Tests that set the static MyEventAggregator.MessageAggregator; one class, so they run one
+    /// after another. Other tests may publish meanwhile, so each looks only at its own messages.
+    /// </summary>
+    public partial class AppWinTests
     {
         [Fact]
         public void MyEventAggregator_EachKindReachesTheSubscriberWithItsType()
@@ -18,22 +23,23 @@ namespace Melratra.Tests
             {
                 using (bus.GetEvent<MessageEvent>().Subscribe(received.Add))
                 {
-                    MyEventAggregator.InfoMessage("info");
-                    MyEventAggregator.LongMessage("log only");
-                    MyEventAggregator.TwoMessages(true, "done", "failed");
-                    MyEventAggregator.TwoMessages(false, "done", "failed");
-                    MyEventAggregator.Report("plain", "X");
+                    MyEventAggregator.InfoMessage("aw info");
+                    MyEventAggregator.LongMessage("aw log only");
+                    MyEventAggregator.TwoMessages(true, "aw done", "aw failed");
+                    MyEventAggregator.TwoMessages(false, "aw done", "aw failed");
+                    MyEventAggregator.Report("aw plain", "X");
                 }
             }
             finally { MyEventAggregator.MessageAggregator = old; }
 
-            Assert.Equal(new[] { "I:info", "L:log only", "T:done", "F:⚠ failed", "X:plain" },
-                received.ConvertAll(m => m.MessageType + ":" + m.Message).ToArray());
-            Assert.Matches(@"^\d\d:\d\d:\d\d$", received[0].MessageTime);
+            var mine = received.Where(m => m.Message.Contains("aw ")).ToList();
+            Assert.Equal(new[] { "I:aw info", "L:aw log only", "T:aw done", "F:⚠ aw failed", "X:aw plain" },
+                mine.Select(m => m.MessageType + ":" + m.Message).ToArray());
+            Assert.Matches(@"^\d\d:\d\d:\d\d$", mine[0].MessageTime);
 
             // Without an aggregator every message is dropped, without an error.
             MyEventAggregator.MessageAggregator = null;
-            try { MyEventAggregator.TwoMessages(false, "", "nobody listens"); }
+            try { MyEventAggregator.TwoMessages(false, "", "aw nobody listens"); }
             finally { MyEventAggregator.MessageAggregator = old; }
         }
     }

@@ -444,32 +444,18 @@ namespace Melratra
         /// </summary>
         public static bool Rename(string oldPath, string newPath)
         {
-            if (oldPath == newPath) return true;
-
-            try
-            {
-                bool caseOnly = string.Equals(oldPath, newPath, StringComparison.OrdinalIgnoreCase);
-                if (!caseOnly && (AlphaFS.File.Exists(newPath) || AlphaFS.Directory.Exists(newPath)))
-                {
-                    MyEventAggregator.TwoMessages(false, "", (string)Application.Current.FindResource("MSG_F_RenameFileErrorExists"));
-                    return false;
-                }
-
-                AlphaFS.File.Move(oldPath, newPath, AlphaFS.MoveOptions.None);
-                MyEventAggregator.TwoMessages(true, (string)Application.Current.FindResource("MSG_T_RenameFileOK"), "");
-                return true;
-            }
-            catch (Exception ex)
-            {
-                MyEventAggregator.TwoMessages(false, "", (string)Application.Current.FindResource("MSG_F_RenameFileError") + " " + ex.Message.TrimEnd('\r', '\n'));
-                return false;
-            }
+            return RenameWith(oldPath, newPath, (o, n) => AlphaFS.File.Move(o, n, AlphaFS.MoveOptions.None));
         }
 
         /// <summary>
         /// Renames a folder, with the same rules as Rename.
         /// </summary>
         public static bool RenameFolder(string oldPath, string newPath)
+        {
+            return RenameWith(oldPath, newPath, (o, n) => AlphaFS.Directory.Move(o, n, AlphaFS.MoveOptions.None));
+        }
+
+        private static bool RenameWith(string oldPath, string newPath, Action<string, string> move)
         {
             if (oldPath == newPath) return true;
 
@@ -482,7 +468,7 @@ namespace Melratra
                     return false;
                 }
 
-                AlphaFS.Directory.Move(oldPath, newPath, AlphaFS.MoveOptions.None);
+                move(oldPath, newPath);
                 MyEventAggregator.TwoMessages(true, (string)Application.Current.FindResource("MSG_T_RenameFileOK"), "");
                 return true;
             }

@@ -30,6 +30,11 @@ namespace Melratra
             eventBus.GetEvent<MessageEvent>().ObserveOn(Dispatcher).Subscribe(BroadMessage);
 
             DelWorker = new cDeleteWorker();
+            DelWorker.Del_OnFinish += (s, a) =>
+            {
+                int errors = DelWorker.GetTotalErrors();
+                if (errors > 0) MyEventAggregator.TwoMessages(false, "", string.Format((string)FindResource("MSG_DeleteErrors"), errors));
+            };
             ItemsToDelete = new StringCollection();
             CurrentPopupOpen = string.Empty;
 

@@ -467,7 +467,7 @@ namespace Melratra.Properties {
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("24")]
+        [global::System.Configuration.DefaultSettingValueAttribute("17.33")]
         public double ItemHeight {
             get {
                 return ((double)(this["ItemHeight"]));

@@ -305,7 +305,7 @@ namespace Melratra
         }
 
         public static readonly DependencyProperty ItemsSelectedProperty =
-            DependencyProperty.Register("ItemsSelected", typeof(int), typeof(FFControl), new PropertyMetadata(null));
+            DependencyProperty.Register("ItemsSelected", typeof(int), typeof(FFControl), new PropertyMetadata(0));
 
 
         public int ItemsTotal
@@ -338,7 +338,7 @@ namespace Melratra
         }
 
         public static readonly DependencyProperty ItemsTotalMBProperty =
-            DependencyProperty.Register("ItemsTotalMB", typeof(double), typeof(FFControl), new PropertyMetadata(null));
+            DependencyProperty.Register("ItemsTotalMB", typeof(double), typeof(FFControl), new PropertyMetadata(0d));
 
 
         public double ItemsSelectedMB
@@ -348,7 +348,7 @@ namespace Melratra
         }
 
         public static readonly DependencyProperty ItemsSelectedMBProperty =
-            DependencyProperty.Register("ItemsSelectedMB", typeof(double), typeof(FFControl), new PropertyMetadata(null));
+            DependencyProperty.Register("ItemsSelectedMB", typeof(double), typeof(FFControl), new PropertyMetadata(0d));
 
 
 
@@ -376,7 +376,7 @@ namespace Melratra
             set { SetValue(IsActivePanelProperty, value); }
         }
         public static readonly DependencyProperty IsActivePanelProperty =
-            DependencyProperty.Register("IsActivePanel", typeof(bool), typeof(FFControl), new PropertyMetadata(null));
+            DependencyProperty.Register("IsActivePanel", typeof(bool), typeof(FFControl), new PropertyMetadata(false));
 
 
         #region FSW Event Handlers

@@ -104,7 +104,7 @@ namespace Melratra
 
             // The default metadata value is null for a double property; registration checks
             // defaults against the property type, so this call throws.
-            DropCatcherWidthProperty = DependencyProperty.Register("DropCatcherWidth", typeof(double), typeof(FFListBox), new FrameworkPropertyMetadata(null));
+            DropCatcherWidthProperty = DependencyProperty.Register("DropCatcherWidth", typeof(double), typeof(FFListBox), new FrameworkPropertyMetadata(0d));
 
             DropCatcherAlignmentProperty = DependencyProperty.Register("DropCatcherAlignment", typeof(HorizontalAlignment), typeof(FFListBox),
                                   new PropertyMetadata(HorizontalAlignment.Right));

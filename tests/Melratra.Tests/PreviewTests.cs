@@ -147,6 +147,15 @@ namespace Melratra.Tests
         }
 
         [Fact]
+        public void ExifDateStringGivesTheDateTakenAndZerosMeanUnset()
+        {
+            Assert.True(UtilMetadata.TryParseExifDateString("2020:05:01 13:45:10", out DateTime taken));
+            Assert.Equal(new DateTime(2020, 5, 1, 13, 45, 10), taken);
+            Assert.False(UtilMetadata.TryParseExifDateString("0000:00:00 00:00:00", out taken));
+            Assert.Equal(DateTime.MinValue, taken);
+        }
+
+        [Fact]
         public void VideoCodecNumberBecomesItsFourCharacters()
         {
             Assert.Equal("H264", UtilMetadataVideo.FourCC(0x34363248));

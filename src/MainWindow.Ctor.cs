@@ -2,6 +2,7 @@ using Melratra.Properties;
 using Reactive.EventAggregator;
 using System;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Reactive.Linq;
 using System.Windows;
 
@@ -28,6 +29,11 @@ namespace Melratra
             eventBus = new EventAggregator();
             MyEventAggregator.MessageAggregator = eventBus;
             eventBus.GetEvent<MessageEvent>().ObserveOn(Dispatcher).Subscribe(BroadMessage);
+
+            // The types shown as text (strip and preview), from the setting's comma-separated list.
+            MetaTextExtensions = Settings.Default.MetaTextExtensions.ToString()
+                .Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(x => x.Trim().TrimStart('.').ToLowerInvariant()).ToList();
 
             DelWorker = new cDeleteWorker();
             DelWorker.Del_OnFinish += (s, a) =>

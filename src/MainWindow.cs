@@ -111,6 +111,7 @@ namespace Melratra
 				Melratra.Properties.Settings.Default.SecondPanelVisible = false;
 				GridSplitterPanels.Visibility = Visibility.Collapsed;
 				PanelBrowser2.Visibility = Visibility.Collapsed;
+				InterpanelStackPanel.Visibility = Visibility.Collapsed;
 				// When the second pane collapses, focus falls back to list box 1 so later commands
 				// do not target a hidden pane.
 				SetLastUsedFFControlLB(1);
@@ -121,6 +122,7 @@ namespace Melratra
 				Melratra.Properties.Settings.Default.SecondPanelVisible = true;
 				GridSplitterPanels.Visibility = Visibility.Visible;
 				PanelBrowser2.Visibility = Visibility.Visible;
+				InterpanelStackPanel.Visibility = Visibility.Visible;
 			}
 			// This must run after SecondPanelVisible is updated, because the side panel maximum
 			// reserves 350 px more while the second pane shows.
@@ -576,7 +578,7 @@ namespace Melratra
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void TNewFolder_Click(object sender, RoutedEventArgs e)
 		{
-			PopupNewFolderOpen(sender);
+			PopupNewFolderOpen(LastUsedFFControlLB);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -600,6 +602,7 @@ namespace Melratra
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void TDelete_Click(object sender, RoutedEventArgs e)
 		{
+			ItemsToDelete = SelectionToStringCollection(LastUsedFFControlLB);
 			PopupDeleteOpen(sender);
 		}
 

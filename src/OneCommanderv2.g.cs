@@ -408,10 +408,7 @@ namespace Melratra {
 
 			DoubleAnimation opacityAnimation = new DoubleAnimation(200, TimeSpan.FromMilliseconds(50));
 			opacityAnimation.FillBehavior = FillBehavior.HoldEnd;			
-			opacityAnimation.Completed += (s, _) => {
-				ColumnStateUpdate(n, true);
-				columnholder.Height = 200;
-			};
+			opacityAnimation.Completed += Columnspanel_Expanded(columnholder, n);
 			columnholder.BeginAnimation(FrameworkElement.HeightProperty, opacityAnimation);
 		}
 
@@ -422,10 +419,7 @@ namespace Melratra {
 
 			DoubleAnimation opacityAnimation = new DoubleAnimation(24, TimeSpan.FromMilliseconds(100));
 			opacityAnimation.FillBehavior = FillBehavior.HoldEnd;
-			opacityAnimation.Completed += (s, _) => {
-				ColumnStateUpdate(n, false);
-				columnholder.Height = 24;
-			};
+			opacityAnimation.Completed += Columnspanel_Collapsed(columnholder, n);
 			columnholder.BeginAnimation(FrameworkElement.HeightProperty, opacityAnimation);
 		}
 

@@ -294,9 +294,9 @@ namespace Melratra
         {
 
             if (SortColumn.ActualWidth + 300 > this.ActualWidth)
-                SortColumn.Width = new GridLength(this.ActualWidth - 300, GridUnitType.Pixel);
+                SortColumn.Width = new GridLength(Math.Max(0, this.ActualWidth - 300), GridUnitType.Pixel);
 
-            SortColumn.MaxWidth = SortControls.ActualWidth - 300;
+            SortColumn.MaxWidth = Math.Max(0, SortControls.ActualWidth - 300);
 
         }
 

@@ -38,7 +38,11 @@ namespace Melratra
                 // The license dialog is skipped for UWP builds, yet setup still runs and the
                 // license is still marked accepted.
                 if (!Settings.Default.IsUWP)
+                {
                     LicenseDialogOpen();
+                    // A refused licence shuts the program down; nothing is set up or marked accepted.
+                    if (!Settings.Default.LicenseAccepted) return;
+                }
 
                 cHelperFiles.SetupSettingsLocation();
                 cHelperFiles.SetupTemplatesDir();

@@ -24,6 +24,10 @@ namespace Melratra
 
             InitializeComponent();
 
+            // Pane 1 is the one in use until the user picks another; the window's own handlers
+            // (state changes, focus) read it from the start.
+            SetLastUsedFFControlLB(1);
+
             // Messages are published from worker threads too; the message strip shows them on the
             // window's thread.
             eventBus = new EventAggregator();

@@ -102,8 +102,6 @@ namespace Melratra
         {
             IsScrolledProperty = DependencyProperty.Register("IsScrolled", typeof(bool), typeof(FFListBox), new FrameworkPropertyMetadata(false));
 
-            // The default metadata value is null for a double property; registration checks
-            // defaults against the property type, so this call throws.
             DropCatcherWidthProperty = DependencyProperty.Register("DropCatcherWidth", typeof(double), typeof(FFListBox), new FrameworkPropertyMetadata(0d));
 
             DropCatcherAlignmentProperty = DependencyProperty.Register("DropCatcherAlignment", typeof(HorizontalAlignment), typeof(FFListBox),

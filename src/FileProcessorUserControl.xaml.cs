@@ -1219,7 +1219,7 @@ namespace Melratra
                             //Dont break if we dont have color profiles
                             IColorProfile existingProfile = mimage.GetColorProfile();
                             // Adding sRGB first gives an image with no embedded profile a source
-                            // profile, so the next AddProfile can convert from it. Failures here
+                            // profile, so the next SetProfile can convert from it. Failures here
                             // are swallowed so that a missing profile does not stop the file.
                             if (existingProfile == null)
                                 mimage.SetProfile(ColorProfile.SRGB);

@@ -301,7 +301,7 @@ namespace Melratra
                                 }
                             }
                             // Renames are handled apart from the switch, so a rename can reach
-                            // both panes; args holds the old name first and the new name second.
+                            // both panes; the event holds the old full path and the new one.
                             if (o.ChangeType == System.IO.WatcherChangeTypes.Renamed)
                             {
                                 string o1 = ((System.IO.RenamedEventArgs)o).OldFullPath;

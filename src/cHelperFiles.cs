@@ -407,6 +407,8 @@ namespace Melratra
                         SettingsProperty property = settings.Properties[name];
                         XElement value = setting.Element("value");
                         if (property == null || value == null) continue;
+                        // The licence and edition flags belong to this installation, not to an imported file.
+                        if (name == "LicenseAccepted" || name == "IsPro" || name == "IsUWP") continue;
 
                         Type type = property.PropertyType;
                         object result;

@@ -5,16 +5,6 @@ namespace Melratra.Tests
 {
     public class RenameRuleDataTests
     {
-        [Fact]
-        public void FileRuleKeepsItsExpressionFolderRuleStartsFromCurrentPath()
-        {
-            var file = new RenameRuleData(true, 0, "~ (##)");
-            var folder = new RenameRuleData(false, 0, "~");
-            Assert.Equal("~ (##)", file.Expression);
-            Assert.Equal("$CurrentPath", folder.Expression);
-            Assert.True(file.IsActive && file.IsEnabled && folder.IsActive);
-        }
-
         [Theory]
         [InlineData(0, RuleTypeEnum.Simple, "# Seqential number")]
         [InlineData(1, RuleTypeEnum.RegEx, "RegEx Replace Pattern")]

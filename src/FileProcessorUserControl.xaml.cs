@@ -492,6 +492,7 @@ namespace Melratra
                 if (operation != "rename" && operation != "jpg" && operation != "runscript")
                 {
                     System.Windows.MessageBox.Show("This feature is available only in Pro version. Get Pro version now?", "Unlock to Proceed", MessageBoxButton.YesNo, MessageBoxImage.Question);
+                    ProcessBtn.IsEnabled = false;
                     return;
                 }
             }
@@ -566,9 +567,9 @@ namespace Melratra
                                 // For example, "###" with the counter at 7 gives "007". The
                                 // counter carries across files, so each file gets the next number.
                                 name1 = Regex.Replace(name1, @"#+", seq.ToString("D" + m.Length.ToString()));
-                                seq++;
                             }
                         }
+                        seq++;
                     }
                 }
                 
@@ -997,6 +998,7 @@ namespace Melratra
             // conflict flags.
             if (!ValidateResizeTXT()) return; //there is no preview needed because they have NO AFFECT on result shown in rule preview
             Preview();
+            if (!ProcessBtn.IsEnabled) return; //the operation was refused
             bw_Start();
         }
 

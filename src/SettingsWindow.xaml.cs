@@ -534,7 +534,7 @@ namespace Melratra
 
         private void FontChooserDefaultBtn_Click(object sender, RoutedEventArgs e)
         {
-            Melratra.Properties.Settings.Default.Font = "Sagoe UI";
+            Melratra.Properties.Settings.Default.Font = "Segoe UI";
             FontChangeMessage.Visibility = Visibility.Visible;
         }
         private void FontChooserMonospaceBtn_Click(object sender, RoutedEventArgs e)
@@ -578,12 +578,10 @@ namespace Melratra
             try
             {
                 string value = comboColors.SelectedValue.ToString();
-                // SystemColors properties are listed as PropertyInfo, whose text is "<type>
-                // <name>". Skipping 27 characters removes the "System.Windows.Media.Color " prefix
-                // and leaves the property name for ColorConverter. Entries of other types keep
-                // part of their type name; the conversion then throws and the empty catch ignores
-                // the pick.
-                System.Windows.Media.Color c = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(value.Substring(27));
+                // SystemColors properties are listed as PropertyInfo; a Color property gives its
+                // colour. Entries of other types (brushes, keys) fail the cast and the empty catch
+                // ignores the pick.
+                System.Windows.Media.Color c = (System.Windows.Media.Color)((System.Reflection.PropertyInfo)comboColors.SelectedItem).GetValue(null);
                 KeyColorHex.Text = "#" + cHelper.ColorToHexString(c);
                 TryUpdateKeyColor(KeyColorHex.Text);
             }

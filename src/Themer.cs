@@ -71,6 +71,7 @@ namespace Melratra
                 edge.GradientStops.Add(inner);
 
                 Application.Current.Resources["KeyColorBrush"] = kb;
+                Application.Current.Resources["ThemeDefaultControlAccent"] = kb;
                 Application.Current.Resources["ButtonHoverBrush"] = kb;
                 Application.Current.Resources["ActiveFolderBackground"] = kb;
                 Application.Current.Resources["FLBBackgroundEdge"] = kb;

@@ -22,17 +22,20 @@ namespace Melratra
             mPathBinder1 = new Tuple<string, string>(Settings.Default.LastPathLeft, "");
             mPathBinder2 = new Tuple<string, string>(Settings.Default.LastPathRight, "");
 
+            // Messages are published from worker threads too, and by the controls while they are
+            // built; the message strip shows them on the window's thread once it exists.
+            eventBus = new EventAggregator();
+            MyEventAggregator.MessageAggregator = eventBus;
+            eventBus.GetEvent<MessageEvent>().ObserveOn(Dispatcher).Subscribe(BroadMessage);
+
+            // Rows of folders show this until their own icon is extracted.
+            FolderIconDefault = new cIcon2().GetFolderIcon(Environment.SystemDirectory, false);
+
             InitializeComponent();
 
             // Pane 1 is the one in use until the user picks another; the window's own handlers
             // (state changes, focus) read it from the start.
             SetLastUsedFFControlLB(1);
-
-            // Messages are published from worker threads too; the message strip shows them on the
-            // window's thread.
-            eventBus = new EventAggregator();
-            MyEventAggregator.MessageAggregator = eventBus;
-            eventBus.GetEvent<MessageEvent>().ObserveOn(Dispatcher).Subscribe(BroadMessage);
 
             // The types shown as text (strip and preview), from the setting's comma-separated list.
             MetaTextExtensions = Settings.Default.MetaTextExtensions.ToString()

@@ -66,7 +66,7 @@ namespace Melratra
         public string DriveLetter
         {
             [MethodImplAttribute(MethodImplOptions.NoInlining)]
-            get { return di.DosDeviceName; }
+            get { return di.Name; }
             [MethodImplAttribute(MethodImplOptions.NoInlining)]
             set { OnPropertyChanged("DriveLetter"); }
         }

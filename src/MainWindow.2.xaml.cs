@@ -955,7 +955,7 @@ namespace Melratra
 
             AdornDialog(PopupNewFolder);
 
-            PopupNewFolderControl.Init(mypath, cHelper.GetFilesAsStringCollection(LastUsedFFControlLB));
+            PopupNewFolderControl.Init(mypath, SelectionToStringCollection(LastUsedFFControlLB));
         }
 
         #endregion

@@ -119,24 +119,6 @@ namespace Melratra
         }
 
         /// <summary>
-        /// The full paths of the files and folders selected in the list.
-        /// </summary>
-        public static StringCollection GetFilesAsStringCollection(ListBox lb)
-        {
-            StringCollection files = new StringCollection();
-            if (lb == null) return files;
-
-            foreach (object item in lb.SelectedItems)
-            {
-                if (item is FileData)
-                    files.Add((item as FileData).FullPath);
-                else if (item is FolderData)
-                    files.Add((item as FolderData).FullPath);
-            }
-            return files;
-        }
-
-        /// <summary>
         /// Notes which browser pane (1 for myFFControl1, 2 for myFFControl2) the list belongs to
         /// and returns it; 0, leaving LastUsedBrowser as it was, for a list outside both panes.
         /// </summary>

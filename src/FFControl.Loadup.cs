@@ -165,7 +165,7 @@ namespace Melratra
 
                         try
                         {
-                            if (!r.FullPath.Contains(mPath.Item1)) continue;
+                            if (FFType != FFTypes.WATCHER && !r.FullPath.Contains(mPath.Item1)) continue;
 
                             if (cHelperFiles.isFile(r.FullPath)) LogFileRenamed(r.OldFullPath, r.FullPath);
                             else LogDirRenamed(r.OldFullPath, r.FullPath);
@@ -182,7 +182,7 @@ namespace Melratra
                         try
                         {
 
-                            if (!fse.FullPath.Contains(mPath.Item1)) continue;
+                            if (FFType != FFTypes.WATCHER && !fse.FullPath.Contains(mPath.Item1)) continue;
                             processedCount++;
 
                             switch (fse.ChangeType)

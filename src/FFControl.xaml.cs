@@ -187,7 +187,6 @@ namespace Melratra
         public void SetWatchDrive(string path)
         {
             fsw.FSWSetPath(path);
-            mPath = new Tuple<string, string>(path, ""); // FSWBufferFlush keeps the events under mPath
             Settings.Default.Workdrive = path;
         }	
 		

@@ -160,7 +160,7 @@ namespace Melratra
         /// </summary>
         public void RemeasureEverything()
         {
-            Settings.Default.ItemHeight = Settings.Default.ItemFontSize * 96d / 72d + Settings.Default.ItemBorder * 2;
+            Settings.Default.ItemHeight = Settings.Default.ItemFontSize * 96d / 72d;
             RemeasureTree(this);
             if (PopupColumns.Child != null) RemeasureTree(PopupColumns.Child);
         }

@@ -12,8 +12,8 @@ namespace Melratra
     {
         /// <summary>
         /// Queues the clipboard's file list to be copied or moved ("copy" or "move") into
-        /// destination and starts the queue. After a move the clipboard is emptied, as the files
-        /// no longer stand where it points.
+        /// destination and starts the queue. The clipboard is then emptied, as its files are in the
+        /// queue now, so only files that reach it later are offered to paste again.
         /// </summary>
         public static async Task DoClipboardPasteFilesOperation(string destination, string operation)
         {
@@ -36,15 +36,12 @@ namespace Melratra
             await queue.AddFiles(files, destination, operation);
             queue.Run();
 
-            if (operation == "move")
+            try
             {
-                try
-                {
-                    Clipboard.Clear();
-                }
-                catch (System.Exception)
-                {
-                }
+                Clipboard.Clear();
+            }
+            catch (System.Exception)
+            {
             }
         }
     }

@@ -166,8 +166,8 @@ namespace Melratra
             LBRulesFolder.SetBinding(ItemsControl.ItemsSourceProperty, new Binding { Source = RulesFolderCollection });
 
             FileOperationsCollection = new ObservableCollection<Tuple<string, string>>();
-            PopulateFileOperationsCollection();
             FileOperationCombo.SetBinding(ItemsControl.ItemsSourceProperty, new Binding { Source = FileOperationsCollection });
+            PopulateFileOperationsCollection();
             FileOperationCombo.SelectionChanged += FileOperationCombo_SelectionChanged;
 
             PopulateResizeModeList();

@@ -368,6 +368,7 @@ namespace Melratra
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void EjectDrive(String drive)
         {
+            drive = Path.GetPathRoot(drive);
 
             MyEventAggregator.InfoMessage("Ejecting " + drive + "...");
 

@@ -36,8 +36,7 @@ namespace Melratra
         /// </summary>
         public static readonly string[] ArchivesSupported =
         {
-            ".zip", ".7z", ".rar", ".tar", ".gz", ".tgz", ".bz2", ".tbz2", ".xz", ".txz", ".lzma",
-            ".cab", ".iso", ".arj", ".lzh", ".z", ".wim"
+            ".zip", ".7z", ".rar", ".arj", ".tar", ".gz", ".tgz", ".bz2", ".tbz2", ".xz", ".txz", ".lz"
         };
 
         // File types (lower case, no dot) the shell gives thumbnails for.

@@ -84,7 +84,7 @@ namespace Jam.Shell
                     return seconds > 0 ? ((long)(new FileInfo(path).Length * 8 / seconds / 1000)).ToString() + "kbps" : "";
                 }
                 // The codec's four characters as one number, as the shell gives them (AVI only).
-                if (pid == 44) return media.Codecs.OfType<TagLib.Riff.BitmapInfoHeader>().Select(c => c.CompressionId.ToString()).FirstOrDefault() ?? "";
+                if (pid == 44) return media.Codecs.OfType<TagLib.Riff.BitmapInfoHeader>().Select(c => c.CompressionId.ToUInt(false).ToString()).FirstOrDefault() ?? "";
             }
             else if (file is TagLib.Image.File)
             {

@@ -1,6 +1,6 @@
 // Stands in for SevenZipSharp's SevenZip namespace (not served by any registry here): the shared
-// base, enums and event arguments that WindowCompress and WindowExtract use. Archives are zip
-// archives written and read through System.IO.Compression; there is no native 7z library.
+// base, enums and event arguments that WindowCompress and WindowExtract use. Zip archives are written
+// through System.IO.Compression and archives are read through SharpCompress; there is no native 7z library.
 using System;
 
 namespace SevenZip
@@ -8,8 +8,8 @@ namespace SevenZip
     public abstract class SevenZipBase
     {
         /// <summary>
-        /// The callers point this at 7z.dll / 7z64.dll. System.IO.Compression needs no native
-        /// library, so there is nothing to load and the path is only kept.
+        /// The callers point this at 7z.dll / 7z64.dll. System.IO.Compression and SharpCompress
+        /// need no native library, so there is nothing to load and the path is only kept.
         /// </summary>
         public static void SetLibraryPath(string libraryPath)
         {

@@ -9,6 +9,9 @@ namespace SevenZip
 {
     public class SevenZipCompressor : SevenZipBase
     {
+        private static readonly DateTime ZipDateMin = new DateTime(1980, 1, 1);
+        private static readonly DateTime ZipDateMax = new DateTime(2107, 12, 31, 23, 59, 58);
+
         public SevenZipCompressor()
         {
             ArchiveFormat = OutArchiveFormat.SevenZip;
@@ -62,7 +65,9 @@ namespace SevenZip
                     FileCompressionStarted?.Invoke(this, new FileNameEventArgs(pair.Value, percent));
 
                     ZipArchiveEntry entry = zip.CreateEntry(name.Replace('\\', '/'), System.IO.Compression.CompressionLevel.Optimal);
-                    entry.LastWriteTime = File.GetLastWriteTime(pair.Value);
+                    // Zip holds dates from 1980 to 2107 only: the nearest of those is stored.
+                    DateTime written = File.GetLastWriteTime(pair.Value);
+                    entry.LastWriteTime = written < ZipDateMin ? ZipDateMin : written > ZipDateMax ? ZipDateMax : written;
                     using (Stream source = File.OpenRead(pair.Value))
                     using (Stream target = entry.Open())
                     {

@@ -146,9 +146,24 @@ namespace Melratra.Tests
         }
 
         [Fact]
-        public void VideoCodecNumberBecomesItsFourCharacters()
+        public void VideoReaderGivesTheCodecsFourCharactersAndTheFrameSize()
         {
-            Assert.Equal("H264", UtilMetadataVideo.FourCC(0x34363248));
+            // An AVI header of one 320 x 240 H264 video stream and no frames.
+            string path = Path.Combine(dir, "clip.avi");
+            using (var w = new BinaryWriter(File.Create(path)))
+            {
+                Action<string> fcc = t => w.Write(Encoding.ASCII.GetBytes(t));
+                fcc("RIFF"); w.Write(4 + 12 + 8 + 56 + 12 + 8 + 56 + 8 + 40 + 12); fcc("AVI ");
+                fcc("LIST"); w.Write(4 + 8 + 56 + 12 + 8 + 56 + 8 + 40); fcc("hdrl");
+                fcc("avih"); w.Write(56); w.Write(40000); w.Write(new byte[12]); w.Write(0); w.Write(0); w.Write(1); w.Write(0); w.Write(320); w.Write(240); w.Write(new byte[16]);
+                fcc("LIST"); w.Write(4 + 8 + 56 + 8 + 40); fcc("strl");
+                fcc("strh"); w.Write(56); fcc("vids"); fcc("H264"); w.Write(new byte[8]); w.Write(1); w.Write(25); w.Write(new byte[32]);
+                fcc("strf"); w.Write(40); w.Write(40); w.Write(320); w.Write(240); w.Write((short)1); w.Write((short)24); fcc("H264"); w.Write(new byte[20]);
+                fcc("LIST"); w.Write(4); fcc("movi");
+            }
+            cMetadataVideo meta = UtilMetadataVideo.GetMeta(path);
+            Assert.Equal("H264", meta.FourCC);
+            Assert.Equal("320 x 240", meta.Resolution);
         }
     }
 }

@@ -32,17 +32,14 @@ namespace SevenZip
             try
             {
                 // 7z needs random access, so it is read as a whole archive; the rest stream.
-                if (SevenZipArchive.IsSevenZipFile(file))
+                bool sevenZip = SevenZipArchive.IsSevenZipFile(file);
+                file.Position = 0;
+                if (sevenZip)
                 {
-                    file.Position = 0;
                     archive = SevenZipArchive.Open(file, options);
                     reader = archive.ExtractAllEntries();
                 }
-                else
-                {
-                    file.Position = 0;
-                    reader = ReaderFactory.Open(file, options);
-                }
+                else reader = ReaderFactory.Open(file, options);
             }
             catch
             {

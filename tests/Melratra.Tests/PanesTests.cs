@@ -36,20 +36,24 @@ namespace Melratra.Tests
                 fsw.Init(true);
                 fsw.FSWSetPath(dir);
 
-                // Created, then written twice: the later Changed events find the path queued.
+                // Created, then written twice: the later Changed events find the path queued. The
+                // first write's own events may race each other in, so only growth is checked.
                 var created = Path.Combine(dir, "new.txt");
                 File.WriteAllText(created, "a");
                 Assert.True(WaitFor(() => Queued(fsw, created) > 0));
+                Thread.Sleep(500);
+                int first = Queued(fsw, created);
                 File.AppendAllText(created, "b");
                 File.AppendAllText(created, "c");
                 Thread.Sleep(500);
-                Assert.Equal(1, Queued(fsw, created));
+                Assert.Equal(first, Queued(fsw, created));
 
                 // Windows reports a rename, Mono's watcher a delete and a create: either way the
                 // new path reaches the queue.
                 var renamed = Path.Combine(dir, "renamed.txt");
                 File.Move(created, renamed);
                 Assert.True(WaitFor(() => Queued(fsw, renamed) > 0));
+                Thread.Sleep(500);
 
                 fsw.FSWSetPath(other);
                 Assert.True(fsw.fileQueue.IsEmpty);

@@ -53,7 +53,7 @@ namespace Melratra
 
                 BitmapImage bitMap = new BitmapImage();
                 bitMap.BeginInit();
-                bitMap.UriSource = new Uri(s, UriKind.Relative);
+                bitMap.UriSource = new Uri(s, UriKind.Absolute);
                 // OnLoad reads the whole file during EndInit, so the file is not held open; Freeze
                 // makes the bitmap immutable.
                 bitMap.CacheOption = BitmapCacheOption.OnLoad;

@@ -189,7 +189,7 @@ namespace Melratra
             // width, so they slide in from off screen when ResizeAll animates X.
             double panelwidth = this.ActualWidth + 1;
             // Before layout ActualWidth is 0, so 2000 is used to keep the new panel off screen.
-            if (panelwidth < 1) panelwidth = 2000;
+            if (this.ActualWidth < 1) panelwidth = 2000;
 
 
             int pnum = FolderPanel.Count;
@@ -423,7 +423,7 @@ namespace Melratra
                 double TotalWidth = Width;
 
                 // clamp the value if width is not known yet
-                if (panesWidth < 1)
+                if (ParentElement.ActualWidth < 1)
                     panesWidth = 1000;
 
                 // Keeps 50 px free, e.g. a 1002 px parent gives 952 for the column headers.

@@ -127,10 +127,10 @@ namespace Melratra
                 }
                 catch
                 {
-                    // On an unparsable path the method returns early, so TOpenFolder, TNewZip and
-                    // the group panels keep the state they had before this call.
+                    // An unparsable path is reported and counts as a file with no extension, so
+                    // TOpenFolder, TNewZip and the group panels below are still set for this menu.
                     MyEventAggregator.TwoMessages(false, "", "Invalid Filename");
-                    return;
+                    ext = "";
                 }
 
                 bool isLnk = false;

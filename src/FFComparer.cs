@@ -35,9 +35,9 @@ namespace Melratra
             if (ReferenceEquals(o, null))
                 return 0;
 
-            // This uses the object's own hash, not the path, so equal paths on different instances
-            // can hash apart and hashed lookups may miss them.
-            var hashCode = o.GetHashCode();
+            // Files and folders hash by their path ignoring case, as Equals compares them.
+            string path = (o as FileData)?.FullPath ?? (o as FolderData)?.FullPath;
+            var hashCode = path == null ? o.GetHashCode() : StringComparer.InvariantCultureIgnoreCase.GetHashCode(path);
             return hashCode;
         }
     }

@@ -320,7 +320,8 @@ namespace Melratra
             }
 
 
-            if (observer == null)
+            // No listing was built when the sort key is unknown or building it failed.
+            if (observer == null && bufferedFSI != null)
             {
                 observer = bufferedFSI
                 .Subscribe(async x =>

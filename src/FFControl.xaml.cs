@@ -564,7 +564,8 @@ namespace Melratra
                     return f;
                 }
 
-                if (f.ScheduledRemove) _fileCollection.Remove(f);
+                // The next entry moves into this slot, so the index steps back to read it.
+                if (f.ScheduledRemove) { _fileCollection.Remove(f); i--; }
 
 
             }

@@ -142,7 +142,8 @@ namespace Melratra
 			// The comparison is case-sensitive, so ".2DO" is shown as an ordinary name.
 			if (ext != null) if (ext == ".2do" || ext == ".2dx") isToDo = true;
 			if (isToDo) fileName.OpenAsToDo(ext == ".2dx");
-			else fileName.InvalidateMeasure();
+			// An ordinary name clears the note state a recycled container may still hold.
+			else { fileName.isToDo = false; fileName.InvalidateMeasure(); }
 		}
 
         // Reads the text of the file into the control and colours the border of the containing list item

@@ -167,8 +167,12 @@ namespace Melratra
             if (special)
                 control.OpenAsToDo(fileExt == ".2dx");
             else
-            // rely on WPF instead of firing and redundant resize request
-            control.InvalidateMeasure();
+            {
+                // An ordinary name clears the note state a recycled container may still hold;
+                // rely on WPF instead of firing and redundant resize request
+                control.isToDo = false;
+                control.InvalidateMeasure();
+            }
 
         }
 

@@ -96,10 +96,8 @@ namespace Melratra
                 return new Tuple<string, Size>(path, mySize);
             }
 
-            // Trims FileName rather than the null-checked path, so a null FileName reaches
-            // GetTrimmedPath as null. There CanStringFit returns true for null, the tooltip is
-            // cleared and null comes back.
-            path = GetTrimmedPath(constraint.Width, FileName);
+            // Trims the null-checked path, so a null FileName is trimmed as an empty name.
+            path = GetTrimmedPath(constraint.Width, path);
             mySize = MeasureString(path);
             return new Tuple<string, Size>(path, mySize);
         }
@@ -200,7 +198,11 @@ namespace Melratra
             if (ToDoX)
                 myFileNameControl.OpenAsToDo(myExtension == ".2dx");
             else 
+            {
+                // An ordinary name clears the note state a recycled container may still hold.
+                myFileNameControl.isToDo = false;
                 myFileNameControl.textBlock.Text = myFileNameControl.FileName;
+            }
         }
 
         /// <summary>

@@ -101,7 +101,7 @@ namespace Melratra
             {
                 // An unparsable path is reported and shown as a fixed placeholder rather than left
                 // blank.
-                cHelperFiles.IsPathValidAndReport(lfnc.LongFileName);
+                cHelperFiles.IsPathValidAndReport(lfnc.LongFolderName);
                 lfnc.FileName = "INVALID NAME";
                 lfnc.textBlock.Text = lfnc.FileName;
             }
@@ -242,9 +242,8 @@ namespace Melratra
             textBlock.TextTrimming = TextTrimming.None;
             if (fName != null)
             {
-                // Names starting with "_" or "." are shown whole in italics with no bolding; an
-                // empty name throws on Substring.
-                if ((fName.Substring(0, 1) == "_") || (fName.Substring(0, 1) == "."))
+                // Names starting with "_" or "." are shown whole in italics with no bolding.
+                if (fName.StartsWith("_") || fName.StartsWith("."))
                 {
                     textBlock.Text = "";
                     Italic cursiveText = new Italic();

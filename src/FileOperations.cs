@@ -92,8 +92,12 @@ namespace Melratra
                     proc.StartInfo.WorkingDirectory = Path.GetDirectoryName(f.FullPath);
                     proc.StartInfo.FileName = f.FullPath;
                     // Start runs on a task so the UI thread is not held while the shell launches
-                    // the target.
-                    Task.Factory.StartNew(() => { proc.Start(); });
+                    // the target; a failed start is reported from there.
+                    Task.Factory.StartNew(() =>
+                    {
+                        try { proc.Start(); }
+                        catch (Exception) { MyEventAggregator.TwoMessages(false, "", (string)Application.Current.FindResource("MSG_F_ShortcutBroken")); }
+                    });
 
                 }
                 catch (Exception e)
@@ -133,7 +137,13 @@ namespace Melratra
                     // file's own folder.
                     startInfo.WorkingDirectory = Path.GetDirectoryName(f.FullPath);
                     startInfo.FileName = f.FullPath;
-                    Task.Factory.StartNew(() => { Process.Start(startInfo); });
+                    // A start that fails on the task (no associated program, no access) is
+                    // reported from there.
+                    Task.Factory.StartNew(() =>
+                    {
+                        try { Process.Start(startInfo); }
+                        catch (Exception ex) { MyEventAggregator.TwoMessages(false, "", (string)Application.Current.FindResource("MSG_F_OperationNotAllowed") + ex.Message.ToString()); }
+                    });
 
                 }
                 catch (Exception e)

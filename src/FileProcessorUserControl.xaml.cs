@@ -104,9 +104,10 @@ namespace Melratra
                 }
                 catch(Exception ex) //prevent app crash on startup.
                 {
-                    System.Windows.MessageBox.Show("System does not allow access to " + temppath2 + ". The file processor part of the program will now work. If you need the File Processor component try installing ClickOnce version of this program from filetools.example" + System.Environment.NewLine + "The exact error is:" + System.Environment.NewLine + ex.Message.ToString().TrimEnd('\r', '\n'));
-                    // An early return leaves the rule lists, bindings and worker unset. Every
-                    // public entry point checks isInitalized first for this reason.
+                    System.Windows.MessageBox.Show("System does not allow access to " + temppath2 + ". The file processor part of the program will not work. If you need the File Processor component try installing ClickOnce version of this program from filetools.example" + System.Environment.NewLine + "The exact error is:" + System.Environment.NewLine + ex.Message.ToString().TrimEnd('\r', '\n'));
+                    // An early return leaves the rule lists, bindings and worker unset, so the panel
+                    // is disabled, and every public entry point checks isInitalized first.
+                    this.FileProcessorGrid.IsEnabled = false;
                     return;
                 }
 
@@ -153,7 +154,7 @@ namespace Melratra
             }
             catch (Exception ex) //prevent app crash on startup.
             {
-                System.Windows.MessageBox.Show("System does not allow access to " + CacheDir + ". The file processor part of the program will now work. If you need the File Processor component try installing ClickOnce version of this program from filetools.example" + System.Environment.NewLine + "The exact error is:" + System.Environment.NewLine + ex.Message.ToString().TrimEnd('\r', '\n'));
+                System.Windows.MessageBox.Show("System does not allow access to " + CacheDir + ". The file processor part of the program will not work. If you need the File Processor component try installing ClickOnce version of this program from filetools.example" + System.Environment.NewLine + "The exact error is:" + System.Environment.NewLine + ex.Message.ToString().TrimEnd('\r', '\n'));
                 return;
             }
 
@@ -1056,12 +1057,16 @@ namespace Melratra
             while (i < FileCollection.Count())
             {
                 var entry = FileCollection[i];
-                if (processSettings.Operation.Item1 == "rename")
-                    entry.ProcessRename();
-                else if (processSettings.Operation.Item1 == "RunScript")
-                    bw_RunScript(entry);
-                else
-                    bw_ProcessImage(entry);
+                // Entries that CheckEntries flagged (invalid or clashing names) are left as they are.
+                if (entry.IsReady)
+                {
+                    if (processSettings.Operation.Item1 == "rename")
+                        entry.ProcessRename();
+                    else if (processSettings.Operation.Item1 == "RunScript")
+                        bw_RunScript(entry);
+                    else
+                        bw_ProcessImage(entry);
+                }
 
                 // When finished entries are removed, the index stays put, because the next entry
                 // has moved into the removed one's slot. Otherwise the index moves forward. The
@@ -1070,7 +1075,8 @@ namespace Melratra
                 {
                     if (entry.IsOK == "true")
                     {
-                        FileCollection.Remove(entry);
+                        // Taken under FLock, the lock the bound view reads the list with.
+                        lock (FLock) FileCollection.Remove(entry);
                         //Do not increment
                     }
                     else i++;

@@ -17,12 +17,12 @@ namespace Melratra
 
         public void Enqueue(double speed)
         {
-            // The enqueue happens outside the lock, so a concurrent caller can see the new sample
-            // in the count before its value is added to the window sum.
-            q.Enqueue(speed);
+            // The sample and its sums change under one lock, which Reset takes too, so the queue
+            // and the sums always agree.
             double result;
             lock (this)
             {
+                q.Enqueue(speed);
                 totalMB40 += speed;
                 totalMB += speed;
                 // Dequeued samples are subtracted so totalMB40 stays the sum of exactly what is
@@ -46,17 +46,20 @@ namespace Melratra
         public void Reset()
         {
             double result;
-            while (q.TryDequeue(out result))
+            lock (this)
             {
-            }
+                while (q.TryDequeue(out result))
+                {
+                }
 
-            while (qaverage.TryDequeue(out result))
-            {
-            }
+                while (qaverage.TryDequeue(out result))
+                {
+                }
 
-            totalMB40 = 0;
-            totalMB = 0;
-            totalUpdates = 0;
+                totalMB40 = 0;
+                totalMB = 0;
+                totalUpdates = 0;
+            }
         }
 
         public double AverageSpeedTotal

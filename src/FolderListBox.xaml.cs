@@ -50,6 +50,16 @@ namespace Melratra
         {
             viewFolders = CollectionViewSource.GetDefaultView(FolderCollection);
             FolderListBox_Loaded();
+            this.Loaded += FolderListBox_Reloaded;
+        }
+
+        // A list that was unloaded, which released its watcher, gets a new one on its path when
+        // it is loaded again.
+        private void FolderListBox_Reloaded(object sender, RoutedEventArgs e)
+        {
+            if (_watcherDir != null) return;
+            FolderListBox_Loaded();
+            if (!string.IsNullOrEmpty(pPath)) isRaisingEvents(true);
         }
 
         /// <summary>
@@ -238,11 +248,12 @@ namespace Melratra
         }
 
         /// <summary>
-        /// Only true has an effect; false leaves the watcher as it is. Setting Path throws for a
-        /// missing or unreadable folder, and then the watcher just stays off.
+        /// False stops the watcher; true points it at pPath and starts it. Setting Path throws for
+        /// a missing or unreadable folder, and then the watcher just stays off.
         /// </summary>
         public void isRaisingEvents(bool b)
         {
+            if (!b && _watcherDir != null) _watcherDir.EnableRaisingEvents = false;
             if (b && _watcherDir != null)
             {
                 if (pPath.Length > 260) return; // Path to long for the watcher to handle
@@ -548,7 +559,7 @@ namespace Melratra
                 ScrollIntoView(_FolderCollection[currentIndex]);
             }
 
-            else ScrollIntoView(0);
+            else if (Items.Count > 0) ScrollIntoView(Items[0]);
         }
 
         private bool loginPrompt = false;

@@ -44,13 +44,16 @@ namespace Melratra
             }
 
             // Row 0 gets the space left after the other rows, and only if that exceeds its
-            // MinHeight. Example: parent 800, rows 200 and 150 give row 0 450.
+            // MinHeight; otherwise it keeps its height. Example: parent 800, rows 200 and 150
+            // give row 0 450.
             double maxListTop = ParentGrid.ActualHeight - occupiedHeight;
 
             //now let's distribute the bonus equally..
 
             if ((myrow[0] + maxListTop) > MainGrid.RowDefinitions[0].MinHeight)
                 myrow[0] = maxListTop;
+            else
+                myrow[0] = MainGrid.RowDefinitions[0].ActualHeight;
 
             ResizePanel(ParentGrid, MainGrid, myrow);
         }

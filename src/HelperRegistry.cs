@@ -15,10 +15,10 @@ namespace Melratra
             // Either the 32-bit or the 64-bit shell extension, registered for files or for
             // folders, is enough. In a 32-bit process, reads under SOFTWARE go through registry
             // redirection.
-            RegistryKey fileKey1 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Classes\*\shellex\ContextMenuHandlers\GeoSetterShellExt", false);
-            RegistryKey fileKey2 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Classes\*\shellex\ContextMenuHandlers\GeoSetterShellExt64", false);
-            RegistryKey folderKey1 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Classes\Folder\ShellEx\ContextMenuHandlers\GeoSetterShellExt", false);
-            RegistryKey folderKey2 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Classes\Folder\ShellEx\ContextMenuHandlers\GeoSetterShellExt64", false);
+            using RegistryKey fileKey1 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Classes\*\shellex\ContextMenuHandlers\GeoSetterShellExt", false);
+            using RegistryKey fileKey2 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Classes\*\shellex\ContextMenuHandlers\GeoSetterShellExt64", false);
+            using RegistryKey folderKey1 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Classes\Folder\ShellEx\ContextMenuHandlers\GeoSetterShellExt", false);
+            using RegistryKey folderKey2 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Classes\Folder\ShellEx\ContextMenuHandlers\GeoSetterShellExt64", false);
 
             if (fileKey1 != null || fileKey2 != null || folderKey1 != null || folderKey2 != null)
             {
@@ -32,8 +32,8 @@ namespace Melratra
         {
             // Checks the per-application entry under HKCR and the per-user key; either one is
             // enough.
-            RegistryKey fileKey1 = Registry.ClassesRoot.OpenSubKey(@"Applications\Bandizip.exe\Shell\Open\Command", false);
-            RegistryKey fileKey2 = Registry.CurrentUser.OpenSubKey(@"Software\Bandizip", false);
+            using RegistryKey fileKey1 = Registry.ClassesRoot.OpenSubKey(@"Applications\Bandizip.exe\Shell\Open\Command", false);
+            using RegistryKey fileKey2 = Registry.CurrentUser.OpenSubKey(@"Software\Bandizip", false);
 
             if (fileKey1 != null || fileKey2 != null)
             {
@@ -46,7 +46,7 @@ namespace Melratra
         public static bool IsCairoInstalled()
         {
             // Only the machine-wide key is checked.
-            RegistryKey fileKey1 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\CairoShell", false);
+            using RegistryKey fileKey1 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\CairoShell", false);
 
             if (fileKey1 != null)
             {

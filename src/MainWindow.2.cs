@@ -119,6 +119,7 @@ namespace Melratra
             }
 
             bool dropDone = false;
+            bool textSaved = false;
 
             String[] dragDataFormats = e.Data.GetFormats(true);
 
@@ -256,6 +257,7 @@ namespace Melratra
                             {
                                 string dragText = (string)e.Data.GetData("Text");
                                 cHelperFiles.CreateFile(destinationPath, "txt", dragText);
+                                textSaved = true;
                             }
 
                         }
@@ -270,7 +272,7 @@ namespace Melratra
 
 
             // This runs even when an earlier branch already handled the drop, so a dragged link
-            // can also produce a shortcut here.
+            // can also produce a shortcut here; text the HTML branch saved is not saved twice.
             if (e.Data.GetDataPresent("Text"))
             {
                 try
@@ -309,7 +311,7 @@ namespace Melratra
                             }
                         }
                     }
-                    else
+                    else if (!textSaved)
                         cHelperFiles.CreateFile(destinationPath, "txt", dragText);
                 }
                 catch (Exception ex)
@@ -454,16 +456,17 @@ namespace Melratra
                     {
                         if (IsInMyFFControl(panelIndex, file.FullPath))
                         {
+                            FFControl panel = panelIndex == 1 ? this.myFFControl1 : this.myFFControl2;
                             switch (file.ChangeType)
                             {
                                 case WatcherChangeTypes.Created:
-                                    this.myFFControl1.LogFileCreated(file.FullPath);
+                                    panel.LogFileCreated(file.FullPath);
                                     break;
                                 case WatcherChangeTypes.Deleted:
-                                    this.myFFControl1.LogFileDeleted(file.FullPath);
+                                    panel.LogFileDeleted(file.FullPath);
                                     break;
                                 case WatcherChangeTypes.Changed:
-                                    this.myFFControl1.LogFileChanged(file.FullPath);
+                                    panel.LogFileChanged(file.FullPath);
                                     break;
                             }
                         }

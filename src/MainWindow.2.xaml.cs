@@ -70,9 +70,9 @@ namespace Melratra
 
                 if (thisListBoxItem.Content is FileData)
                 {
-                    // Ctrl+Click on the checkbox middle
-                    if (e.OriginalSource.GetType() == typeof(Microsoft.Win32.SafeHandles.SafeFileHandle)
-                        || e.OriginalSource.GetType() == typeof(System.Drawing.Bitmap))
+                    // Ctrl+Click on the checkbox middle: a press on any element inside the row's
+                    // toggle button is let through to it
+                    if (e.OriginalSource is DependencyObject)
                     {
                         System.Windows.Controls.Primitives.ToggleButton mytb = cHelper.FindAnchestor<System.Windows.Controls.Primitives.ToggleButton>(e.OriginalSource as DependencyObject);
 

@@ -582,6 +582,7 @@ namespace Melratra {
                 string path = ((DriveData)SelectedItem).DrivePath;
                 if(Keyboard.Modifiers.HasFlag(ModifierKeys.Control) || Properties.Settings.Default.RemeberLastUsedBrowser && cHelper.LastUsedBrowser == 2) {
                     if (Properties.Settings.Default.SecondPanelVisible) mPathBinder2 = new Tuple<string, string>(path, "");
+                    else mPathBinder1 = new Tuple<string, string>(path, "");
                 } else mPathBinder1 = new Tuple<string, string>(path, "");
             }
         }

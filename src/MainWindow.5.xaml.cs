@@ -406,10 +406,10 @@ namespace Melratra
                     if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift)) { startInfo.Verb = "Runas"; }
 
                     // The $CurrentPath placeholder in the user's argument template is replaced
-                    // with the panel's path text, without quoting. For example, "-NoExit -Command
-                    // cd '$CurrentPath'" becomes the same string with the folder path in its
-                    // place.
-                    string argsholder = Properties.Settings.Default.PowershellArguments.Replace("$CurrentPath", FFControl.mPath.Item1);
+                    // with the panel's path text, each single quote doubled as a PowerShell
+                    // single-quoted string needs. For example, "-NoExit -Command cd '$CurrentPath'"
+                    // becomes the same string with the folder path in its place.
+                    string argsholder = Properties.Settings.Default.PowershellArguments.Replace("$CurrentPath", System.Text.RegularExpressions.Regex.Replace(FFControl.mPath.Item1, "['\u2018\u2019\u201A\u201B]", "$0$0"));
                     startInfo.Arguments = argsholder;
 
                     Process RunClient = new Process { StartInfo = startInfo }; RunClient.Start();

@@ -161,11 +161,11 @@ namespace Melratra
         private void HistoryPanelGridSplitter_DragStarted( object sender , System.Windows.Controls.Primitives.DragStartedEventArgs e )
         {
             // Caps the history panel so the three side panels keep their height plus 200 pixels of
-            // slack; if the holder is small the cap can go negative.
+            // slack; if the holder is small the cap stops at zero.
             var cap = SidePanelHolderGrid.ActualHeight - SidePanel0.ActualHeight
                                                        - SidePanel1.ActualHeight
                                                        - SidePanel2.ActualHeight - 200;
-            HistoryPanelHeight.MaxHeight = cap;
+            HistoryPanelHeight.MaxHeight = Math.Max(0, cap);
         }
         private void GridSplitterBetweenColumnsAndFiles_DragCompleted( object sender , System.Windows.Controls.Primitives.DragCompletedEventArgs e )
         {
@@ -193,9 +193,9 @@ namespace Melratra
             {
                 // Leaves 30 pixels for the splitter and margins and another 120 for the file list,
                 // so the columns pane cannot squeeze the files out. Example: 1200 wide with a 300
-                // column gives 870 - 120 = 750.
+                // column gives 870 - 120 = 750; a narrower window gives zero.
                 var w = MainGrid.ActualWidth - BrowserColumn0.ActualWidth - 30;
-                BrowserColumn1Files.MaxWidth = w - 120;
+                BrowserColumn1Files.MaxWidth = Math.Max(0, w - 120);
             }
         }
 

@@ -558,10 +558,14 @@ namespace Melratra
 					proc.StartInfo.FileName = exe;
 					proc.StartInfo.Arguments = windowTextInput.ResponseText;
 					// Start runs on a worker thread, so an exception from a failed start is not
-					// caught by the catch below. The launched message shows before the outcome is
-					// known.
-					Task.Factory.StartNew(() => proc.Start());
+					// caught by the catch below but reported there. The launched message shows
+					// first, before the outcome is known.
 					MyEventAggregator.TwoMessages(true, (string)Application.Current.FindResource("MSG_I_ProgramLaunched"), "");
+					Task.Factory.StartNew(() =>
+					{
+						try { proc.Start(); }
+						catch (Exception ex) { MyEventAggregator.TwoMessages(false, "", ex.Message.ToString().TrimEnd('\r', '\n')); }
+					});
 				}
 				catch (Exception ex)
 				{
@@ -615,7 +619,7 @@ namespace Melratra
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void TEditCut_Click(object sender, RoutedEventArgs e)
 		{
-			CommandCut(myFFControl1.myFFListBox);
+			CommandCut(LastUsedFFControlLB);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -630,7 +634,7 @@ namespace Melratra
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void TEditCopy_Click(object sender, RoutedEventArgs e)
 		{
-			CommandCopy(myFFControl1.myFFListBox);
+			CommandCopy(LastUsedFFControlLB);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

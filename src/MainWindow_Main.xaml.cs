@@ -512,19 +512,19 @@ namespace Melratra
 
             Stream contents = (Stream)e.Data.GetData("FileGroupDescriptorW");
 
-            // maximum possible path is 260. So file name must be smaller then 260
-            byte[] bInfo = new byte[512];
-            // A single Read call may return fewer than 512 bytes. The return value is ignored, so
+            // maximum possible path is 260. So file name must be smaller then 260 UTF-16 characters,
+            // its closing zero included, which end by offset 76 + 520 = 596
+            byte[] bInfo = new byte[596];
+            // A single Read call may return fewer than 596 bytes. The return value is ignored, so
             // any bytes not read stay zero and end the name early.
-            contents.Read(bInfo, 0, 512); // now contents are in byte format
+            contents.Read(bInfo, 0, 596); // now contents are in byte format
 
             StringBuilder str = new StringBuilder("");
-            // The file name is read one byte per character starting at offset 76 of the descriptor
-            // buffer and stops at the first zero byte. A name with no zero byte before offset 512
-            // runs past the 512-byte buffer and throws IndexOutOfRangeException.
-            for (int i = 76; bInfo[i] != 0; i++)
+            // The file name is read two bytes (one UTF-16 character) at a time starting at offset
+            // 76 of the descriptor buffer and stops at the first zero character.
+            for (int i = 76; bInfo[i] != 0 || bInfo[i + 1] != 0; i += 2)
             {
-                str.Append(Convert.ToChar(bInfo[i]));
+                str.Append((char)(bInfo[i] | bInfo[i + 1] << 8));
             }
             contents.Close();
 
@@ -555,8 +555,9 @@ namespace Melratra
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void FilesDropDEL(DragEventArgs e, string path)
         {
-            //Dropfile clutter outlook
-            DataObject dataObject = new DataObject(e.Data);
+            //Dropfile clutter outlook; OutlookDataObject turns the descriptor into names and the
+            // contents into one stream a file
+            OutlookDataObject dataObject = new OutlookDataObject(e.Data);
             string[] names = (string[])dataObject.GetData("FileGroupDescriptorW");
             MemoryStream[] streams = (MemoryStream[])dataObject.GetData("FileContents");
 

@@ -83,8 +83,9 @@ namespace Melratra
 
             drawingContext.DrawText(LFT, new Point(X0, 0));
 
+            // A null Right is drawn as empty text too.
             FormattedText RGT = new FormattedText(
-            MetadataOther.Right,
+            MetadataOther.Right ?? "",
             System.Globalization.CultureInfo.CurrentCulture,
             FlowDirection.LeftToRight,
             cHelper.TypefaceGlobal,

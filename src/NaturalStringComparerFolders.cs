@@ -33,9 +33,9 @@ namespace Melratra
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int Compare(object a, object b)
         {
-            // Only A's type is checked; B is cast to FolderData directly and the cast throws if B
-            // is a file.
-            if (a is FolderData)
+            // Two folders compare by name; a folder goes before anything else, and two other
+            // items keep their order.
+            if (a is FolderData && b is FolderData)
             {
                 FolderData fileA = (FolderData)a;
                 FolderData fileB = (FolderData)b;
@@ -55,8 +55,12 @@ namespace Melratra
                 }
             }
 
-            else
+            else if (a is FolderData)
+                return -1;
+            else if (b is FolderData)
                 return 1;
+            else
+                return 0;
         }
     }
     

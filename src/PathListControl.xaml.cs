@@ -182,9 +182,13 @@ namespace Melratra
                 ItemsControl.ContainerFromElement((ListBox)sender,
                 e.OriginalSource as DependencyObject) as ListBoxItem;
 
-            // Find the data behind the ListViewItem
+            // Find the data behind the ListViewItem; a press outside any entry (empty space, the
+            // scrollbar) forgets the last one, so it starts no drag
             if (listViewItem == null)
+            {
+                draggedItem = null;
                 return;
+            }
 
             if (listViewItem.Content.GetType() == typeof(PathData))
             {
@@ -298,10 +302,9 @@ namespace Melratra
                 try
                 {
                     int remIdx = 0;
-                    // If the dragged item is not in this collection, SourceItemIndex is -1, which
-                    // is below any valid target, so remIdx becomes -1 and the insert point moves
-                    // one slot up.
-                    if (SourceItemIndex < TargetItemIndex)
+                    // If the dragged item is not in this collection, SourceItemIndex is -1 and
+                    // nothing is removed, so the insert point stays at the target.
+                    if (SourceItemIndex >= 0 && SourceItemIndex < TargetItemIndex)
                         remIdx = -1;
 
                     //remove the source from the list

@@ -86,8 +86,10 @@ namespace Melratra
             // Height is the font size times 4/3, e.g. 12 gives 16, giving room for a line in that
             // font; the width asked for is taken whole.
             double height = Properties.Settings.Default.ItemFontSize * (4.0 / 3);
-            // A constraint of infinite width is returned as is from measure.
+            // A constraint of infinite width (a horizontal stack panel, a scroll viewer) asks for
+            // the width of the whole path instead.
             controlWidth = constraint.Width;
+            if (double.IsInfinity(controlWidth)) return new Size(MeasureString("", LongPathName ?? ""), height);
             return new Size(controlWidth, height);
         }
 
@@ -169,8 +171,10 @@ namespace Melratra
                     // do not cram "Program Files (x86)" into a tiny space, instead smarten ellipsis
                     if (!Properties.Settings.Default.ShowFullPath || constraintwidth < 100) // 100px
                     {
-                        ToolTipEnable();
+                        // The tooltip is set after the name is cut: the folder is hidden even when
+                        // the name alone fits.
                         filename = SimpleEllipsis(filename, constraintwidth);
+                        ToolTipEnable();
                         return new Tuple<Tuple<string, string>, double>(new Tuple<string, string>("alias", filename), MeasureString("", filename));
                     }
 

@@ -320,7 +320,6 @@ namespace Melratra
         {
 
             var fileTabSelectedIndex = tabControl.SelectedIndex;
-            PreviewLoadingText.Visibility = Visibility.Visible;
 
             GPSButton.Visibility = Visibility.Collapsed;
             if (this.file == null) return;
@@ -343,10 +342,14 @@ namespace Melratra
             if (PreviewImageLastLoaded == item.FullPath) { return; }
             PreviewImageLastLoaded = item.FullPath;
 
+            // The loading text shows only once a load really starts; the early returns above
+            // leave it as it was.
+            PreviewLoadingText.Visibility = Visibility.Visible;
             Clear(false);
             // The path is pushed before any work starts, so background tasks for earlier files see
-            // a non-empty stack and discard their results.
-            PreviewStack.Push(item.FullPath);
+            // a non-empty stack and discard their results. Pushes and the workers' pop-and-clear
+            // take PreviewStackLock, so no newer path is cleared unseen.
+            lock (PreviewStackLock) PreviewStack.Push(item.FullPath);
 
             txtFilePath.Text = Alphaleonis.Win32.Filesystem.Path.GetFileName(item.FullPath);
 
@@ -405,10 +408,14 @@ namespace Melratra
             {
                 // Only the most recently pushed path is previewed; if another worker already
                 // emptied the stack, this task does nothing.
-                var success = PreviewStack.TryPop(out imgcur);
+                bool success;
                 // Clearing after the pop leaves only the newest request; every older path queued
                 // before it is dropped without being shown.
-                PreviewStack.Clear();
+                lock (PreviewStackLock)
+                {
+                    success = PreviewStack.TryPop(out imgcur);
+                    PreviewStack.Clear();
+                }
                 if (success == false) { return; }
                 ImageToShow = imgcur;
                 try
@@ -1080,7 +1087,7 @@ namespace Melratra
         {            
             // Pushing the folder path makes pending file previews see a newer request and drop
             // their results.
-            PreviewStack.Push(folder.FullPath);
+            lock (PreviewStackLock) PreviewStack.Push(folder.FullPath);
             tabControl.SelectedIndex = 2;
             TextPreview.Text = String.Empty;
 
@@ -1137,8 +1144,12 @@ namespace Melratra
 
                     System.Threading.Tasks.Task t = FactoryPreview.factory.StartNew(() =>
                     {
-                        var success = PreviewStack.TryPop(out imgcur);
-                        PreviewStack.Clear();
+                        bool success;
+                        lock (PreviewStackLock)
+                        {
+                            success = PreviewStack.TryPop(out imgcur);
+                            PreviewStack.Clear();
+                        }
                         if (success == false) { return; }
                         try
                         {

@@ -682,7 +682,9 @@ namespace Melratra
             {
                 try
                 {
-                    string val = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "Local\\Microsoft\\WindowsApps\\onecommander.exe -%1";
+                    // The command opens the folder ("%1") with this program; reg reads \" as a quote.
+                    string val = "\\\"" + System.Reflection.Assembly.GetEntryAssembly().Location + "\\\" \\\"%1\\\"";
+                    string key = @"HKEY_CURRENT_USER\Software\Classes\Directory\shell\onecommander";
                     Process p = new Process();
                     ProcessStartInfo startInfo = new ProcessStartInfo();
                     // The "runas" verb needs UseShellExecute, so the command runs elevated through
@@ -691,7 +693,8 @@ namespace Melratra
                     startInfo.FileName = "cmd.exe";
                     startInfo.RedirectStandardInput = false;
                     startInfo.UseShellExecute = true;
-                    startInfo.Arguments = $@"/c Reg Add ""HKEY_CURRENT_USER\Software\Classes\Directory\shell\onecommander"" /ve /t REG_SZ /d ""Open in One Commander"" /f";
+                    // The menu label, then the command under it.
+                    startInfo.Arguments = $@"/c Reg Add ""{key}"" /ve /t REG_SZ /d ""Open in One Commander"" /f & Reg Add ""{key}\command"" /ve /t REG_SZ /d ""{val}"" /f";
                     p.StartInfo = startInfo;
                     p.Start();
 
@@ -745,7 +748,8 @@ namespace Melratra
             }
             // The path is kept only if the user says yes. FavoritesBackupPath then names the file
             // written on each close.
-            if (System.Windows.MessageBox.Show("Would you like program to backup favorites into this file each time you close it?", "Regular Backup?", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+            // A cancelled dialog leaves no file name, and nothing to ask about.
+            if (!string.IsNullOrEmpty(dialog.FileName) && System.Windows.MessageBox.Show("Would you like program to backup favorites into this file each time you close it?", "Regular Backup?", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
                 Melratra.Properties.Settings.Default.FavoritesBackupPath = dialog.FileName;
             }

@@ -104,8 +104,10 @@ namespace Melratra
                 if (itemContent is PathData)
                 {
                     var index = LB.ItemContainerGenerator.IndexFromContainer(item);
+                    bool wasSelected = item.IsSelected;
                     Tabs.PathCollection.Remove(itemContent as PathData);
-                    SelectOneTab(index);
+                    // Only closing the shown tab moves the view to a neighbour, as the close button does.
+                    if (wasSelected) SelectOneTab(index);
                 }
             }
         }

@@ -99,7 +99,7 @@ namespace Melratra
             else if (e.ProgressPercentage < 0)
                 PBarLBL.Text = "-- %";
             else
-                PBarLBL.Text = e.ProgressPercentage.ToString("#") + " %";
+                PBarLBL.Text = e.ProgressPercentage.ToString("0") + " %";
 
             double transfer = report.TransferRate;
             // Rate and ETA change only while something is moving; with a zero rate the last shown

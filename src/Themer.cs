@@ -25,7 +25,8 @@ namespace Melratra
                 {
                     MyEventAggregator.TwoMessages(false, "", "Theme \"" + themename + "\" does not exist in " + ThemeFolder + " folder"); return;
                 }
-                Stream toThemestream = new StreamReader(toThemeloc).BaseStream;
+                // The file is closed when the try block ends.
+                using Stream toThemestream = new StreamReader(toThemeloc).BaseStream;
                 foreach (DictionaryEntry x in (ResourceDictionary)XamlReader.Load(toThemestream))
                 {
                     (Application.Current.Resources as ResourceDictionary)[x.Key] = x.Value;
@@ -123,7 +124,7 @@ namespace Melratra
                     MyEventAggregator.TwoMessages(false, "", "Theme File does not exist: " + path + " folder");
                     return false;
                 }
-                Stream toThemestream = new StreamReader(path).BaseStream;
+                using Stream toThemestream = new StreamReader(path).BaseStream;
                 foreach (DictionaryEntry x in (ResourceDictionary)XamlReader.Load(toThemestream))
                 {
                     (Application.Current.Resources as ResourceDictionary)[x.Key] = x.Value;

@@ -67,10 +67,10 @@ namespace Melratra
                 e.Handled = true;
                 if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                 {
-                    // The break goes in at the caret, but the caret is then moved to the end of
-                    // the whole text, not just past the break.
-                    ToDoText.Text = ToDoText.Text.Insert(ToDoText.CaretIndex, Environment.NewLine);
-                    ToDoText.CaretIndex = ToDoText.Text.Length;
+                    // The break goes in at the caret, and the caret then stands just past it.
+                    int caret = ToDoText.CaretIndex;
+                    ToDoText.Text = ToDoText.Text.Insert(caret, Environment.NewLine);
+                    ToDoText.CaretIndex = caret + Environment.NewLine.Length;
                 }
                 else
                 {

@@ -182,7 +182,7 @@ namespace Melratra {
 						// or blank.
 						if (string.IsNullOrWhiteSpace(ISO)) {
 							try {
-								string v = "" + ReadSignedRational(md, "/ifd/{ushort=34665}/{ushort=34855}");
+								string v = "" + GetMetadataValueGeneral(md, "/ifd/{ushort=34665}/{ushort=34855}");
 								if (!string.IsNullOrWhiteSpace(v)) {
 									ISO = "ISO " + v;
 									isValid = true;
@@ -238,7 +238,7 @@ namespace Melratra {
 							try {
 								object vObj = GetMetadataValueGeneral(md, "/ifd/{ushort=34665}/{ushort=33437}");
 								if (vObj != null) {
-									string v = "" + ReadSignedRational(md, "/ifd/{ushort=34665}/{ushort=33437}");
+									string v = "" + ReadUnsignedRational(md, "/ifd/{ushort=34665}/{ushort=33437}");
 									// This fallback has no "F" prefix, unlike the primary path.
 									if (!string.IsNullOrWhiteSpace(v)) FNumber = cHelper.FormatToXDecimals(v, 2);
 									isValid = true;
@@ -263,7 +263,7 @@ namespace Melratra {
 
 						if (string.IsNullOrWhiteSpace(Focal)) {
 							try {
-								string v = "" + ReadSignedRational(md, "/ifd/{ushort=34665}/{ushort=37386}");
+								string v = "" + ReadUnsignedRational(md, "/ifd/{ushort=34665}/{ushort=37386}");
 								if (!string.IsNullOrWhiteSpace(v)) {
 									Focal = cHelper.FormatToXDecimals(v, 1) + "mm";
 									isValid = true;

@@ -108,6 +108,8 @@ namespace Melratra
             if (cHelperFiles.ContainsInvalidFilenameCharacters(Path.GetFileName(filesToArchive[0])))
             {
                 MyEventAggregator.TwoMessages(false, "", string.Format((string)Application.Current.FindResource("MSG_F_InvalidCharacters"), filesToArchive[0]));
+                // Nothing is compressed, so CompressingDone never runs; the window closes here.
+                Terminate();
                 return;
             }
 
@@ -162,8 +164,8 @@ namespace Melratra
             {
                 // The key is the path relative to the folder's parent, lowercased, so the folder
                 // itself becomes the top entry. For example, C:\a\b\x.txt added from C:\a\b gives
-                // b\x.txt.
-                filesDictionary.Add(fileInArchiveInfo.FullName.Replace(currentDirectoryInfo.Parent.FullName + "\\", "").ToLower(), fileInArchiveInfo.FullName);
+                // b\x.txt. A parent that is a drive root already ends with its separator.
+                filesDictionary.Add(fileInArchiveInfo.FullName.Replace(Path.AddTrailingDirectorySeparator(currentDirectoryInfo.Parent.FullName), "").ToLower(), fileInArchiveInfo.FullName);
             }
         }
 
@@ -189,12 +191,12 @@ namespace Melratra
             Close();
         }
         /// <summary>
-        /// The window can't be closed until CompressingDone finishes. Terminate does not get past
-        /// this, because it changes preventClose and not Finished.
+        /// The window can't be closed until CompressingDone finishes, unless Terminate has cleared
+        /// preventClose.
         /// </summary>
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
-            e.Cancel = !Finished;
+            e.Cancel = !Finished && preventClose;
         }
 
         private void Cancel_Click(object sender, RoutedEventArgs e)

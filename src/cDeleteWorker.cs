@@ -173,6 +173,8 @@ namespace Melratra
                 // cannot change between reading and removing it.
                 lock (_lock)
                 {
+                    // Clear may have emptied the list since the loop test, which ran outside the lock.
+                    if (i >= _ListCollection.Count()) break;
                     cListEntry item = _ListCollection[i];
 
                     if (worker.CancellationPending == true)

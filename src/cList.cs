@@ -650,10 +650,11 @@ namespace Melratra {
                         }
                     }
 
-                    // The whole item size is counted when the item ends, whatever the outcome. For
-                    // directory items DirectoryCopy also adds each file's size, so SizeTransfered
-                    // can run ahead of SizeTotal.
-                    this.SizeTransfered += item.FileSize;
+                    // The whole item size is counted when the item ends, whatever the outcome. A
+                    // directory whose files DirectoryCopy went through has had each file's size
+                    // added there already.
+                    if(item.IsFile || item.FilesFinished == 0)
+                        this.SizeTransfered += item.FileSize;
                     // Important that the Current is set in order for this to work
                     progressReport.Total = _ListCollection.Count();
                     progressReport.Current = loop;
@@ -667,10 +668,10 @@ namespace Melratra {
                         perc = ((double)this.SizeTransfered / (double)this.SizeTotal * (double)100);
                     double elapsedTime = sw.Elapsed.TotalMilliseconds;
 
-                    // -1 is queued as the per-item rate, the same negative value that
-                    // ProgressReset uses to reset the graph.
+                    // -1 is reported as the per-item rate, the same negative value that
+                    // ProgressReset uses to reset the graph; it is no speed sample, so the buffer
+                    // keeps only the measured ones.
                     progressReport.TransferRate = -1;
-                    speedBuffer.Enqueue(progressReport.TransferRate);
                     // The remaining time in seconds is remaining MB divided by the average MB/s,
                     // plus 1. For example, 100 MB left at 20 MB/s gives 100/20 + 1 = 6. The
                     // division happens in double, so an average of zero gives infinity before the
@@ -867,9 +868,10 @@ namespace Melratra {
                                 sw.Start();
                             }
                             // After an "error" answer, the matching mode checks below do not run,
-                            // so the file is left as it is. The code still falls through and
-                            // counts its bytes.
+                            // so the file is left as it is and recorded as a problem. The code
+                            // still falls through and counts its bytes.
                             if(this.dialogResult == "error") {
+                                problemList.Add(new cProblemFile(file.FullName, (String)Application.Current.FindResource("MSG_Error")));
                                 item.Message = (String)Application.Current.FindResource("MSG_Error");
                                 item.IsOK = "false";
                                 this.dialogResult = "";
@@ -886,16 +888,10 @@ namespace Melratra {
                             }
 
                             # region Skip  
-                            // In a move, a skipped file's source is deleted, so the source folder
-                            // can empty out and be removed below. The destination copy is kept.
+                            // A skipped file is left alone, in a move too, as for a single file; its
+                            // source folder is then not empty and stays. The destination copy is kept.
                             if(this.GetTaskMode(item.TaskID) == "skip" || this.dialogResult == "skip") {
-                                if(isMove) {
-                                    try {
-                                        file.Delete();
-                                    } catch(Exception e) {
-                                        problemList.Add(new cProblemFile(file.FullName, e.Message.ToString()));
-                                    }
-                                }
+                                // We dont delete files!!!
                             }
                             #endregion
                             #region Update

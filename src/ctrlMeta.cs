@@ -66,7 +66,9 @@ namespace Melratra
 
                 // Only the first matching branch runs, so the order sets priority: image support
                 // is tested before the mp3, video and audio checks, and a type that several
-                // helpers accept gets the earliest enabled one.
+                // helpers accept gets the earliest enabled one. The panel of the row's earlier type
+                // goes first, so a row holds one panel.
+                m.Children.Clear();
                 if (Properties.Settings.Default.MetaImageRow1 && UtilMetadata.isMetadataSupported((string)m.filetype))
                     m.CreateMetadataBlock();
                 else if (Properties.Settings.Default.MetaMP3Row1 && (string)m.filetype == "mp3")
@@ -97,8 +99,7 @@ namespace Melratra
 
 
 
-            // Each call appends another child, so if filetype is set again, more than one panel
-            // can be added to the same row.
+            // The filetype callback clears the row first, so this is its only panel.
             Children.Add(meta1);
 
 

@@ -114,7 +114,8 @@ public class PortScanner
         PingProbeCompletedArguments args = new PingProbeCompletedArguments();
         // This is the static list itself, which the next sweep clears.
         args.ip_adresses_list_of_host = ip_adresses;
-        ProbeCompleted(this, args);
+        // A scanner nobody listens to still ends its sweep, so the next one can start.
+        ProbeCompleted?.Invoke(this, args);
 
         countdown = null;
     }
@@ -123,7 +124,8 @@ public class PortScanner
     private void p_PingCompleted(object sender, PingCompletedEventArgs e)
     {
         string ip = (string)e.UserState;
-        if (e.Reply.Status == IPStatus.Success)
+        // A ping that failed with an error has no reply; it counts as not answered.
+        if (e.Reply != null && e.Reply.Status == IPStatus.Success)
         {
             lock (lockObj)
             {

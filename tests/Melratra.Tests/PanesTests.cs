@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -63,6 +64,25 @@ namespace Melratra.Tests
                 Directory.Delete(dir, true);
                 Directory.Delete(other, true);
             }
+        }
+    }
+
+    public class FolderSortTests
+    {
+        [Fact]
+        public void NaturalStringComparerFolders_PutsFoldersFirstAndLeavesOtherItemsInPlace()
+        {
+            // Folders compare by name through the shell; an item that is no folder (a file row)
+            // goes after every folder, and two such items compare equal.
+            var comparer = new NaturalStringComparerFolders();
+            var folder = new FolderData(null);
+            var items = new ArrayList { "b.txt", folder, "a.txt" };
+            items.Sort(comparer);
+
+            Assert.Same(folder, items[0]);
+            Assert.Equal(1, comparer.Compare("a.txt", folder));
+            Assert.Equal(0, comparer.Compare("a.txt", "b.txt"));
+            Assert.Equal(0, comparer.Compare("b.txt", "a.txt"));
         }
     }
 }

@@ -871,8 +871,8 @@ namespace Melratra {
                             // so the file is left as it is and recorded as a problem. The code
                             // still falls through and counts its bytes.
                             if(this.dialogResult == "error") {
-                                problemList.Add(new cProblemFile(file.FullName, (String)Application.Current.FindResource("MSG_Error")));
                                 item.Message = (String)Application.Current.FindResource("MSG_Error");
+                                problemList.Add(new cProblemFile(file.FullName, item.Message));
                                 item.IsOK = "false";
                                 this.dialogResult = "";
                                 item.IsLocked = false;
@@ -888,11 +888,9 @@ namespace Melratra {
                             }
 
                             # region Skip  
-                            // A skipped file is left alone, in a move too, as for a single file; its
-                            // source folder is then not empty and stays. The destination copy is kept.
-                            if(this.GetTaskMode(item.TaskID) == "skip" || this.dialogResult == "skip") {
-                                // We dont delete files!!!
-                            }
+                            // A skipped file ("skip" mode or answer) needs no branch: it is left
+                            // alone, in a move too, as for a single file; its source folder is then
+                            // not empty and stays. The destination copy is kept.
                             #endregion
                             #region Update
                             if(this.GetTaskMode(item.TaskID) == "update" || this.dialogResult == "update") {
